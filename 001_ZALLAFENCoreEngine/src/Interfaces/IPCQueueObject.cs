@@ -1,0 +1,7 @@
+namespace ZALLAFEN.Core.Engine.Interfaces
+{
+    public interface IPCQueueObject
+    {
+        void Process();
+    }
+}

@@ -1,0 +1,6 @@
+namespace ZALLAFEN.Core.Engine.Interfaces
+{
+    using ZALLAFEN.Core.Engine.EventObjects;
+    
+    public delegate void UpdateDelegate(ProgressEventArgs e);
+}

@@ -1,0 +1,11 @@
+using System.Xml;
+
+namespace ZALLAFEN.Core.Engine.Interfaces
+{
+    public interface IXmlObject
+    {
+        void BuildDataObject(XmlDocument doc);
+        XmlDocument BuildOutputDocument();
+    }
+
+}

@@ -1,0 +1,175 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Web;
+using System.IO;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
+using System.Text;
+using ZALLAFEN.Core.Engine.Utilities;
+using Ellano.Core.Engine;
+
+namespace TalreFen
+{
+    public class UniqueHandler : IHttpHandler
+    {
+        private static Dictionary<string, CombinedSocketIO> sockets = new Dictionary<string, CombinedSocketIO>();
+
+        public void Dispose()
+        {
+            foreach (KeyValuePair<string, CombinedSocketIO> kvp in sockets)
+            {
+                CombinedSocketIO socket = kvp.Value;
+                if (socket.IsConnected()) socket.Disconnect();
+            }
+        }
+
+        public string GetSession(HttpContext context)
+        {
+            String server = Convert.ToString(context.Request.QueryString["server"]);
+            CombinedSocketIO socket = null;
+            String connectionVal = null;
+            
+            int attempt = 0;
+            while(attempt <= 5)
+            {
+            	attempt++;
+            	
+            	if(attempt > 1)
+            		Thread.Sleep(2000);
+            		
+        		try
+        		{
+		        	socket = new CombinedSocketIO(server, 0);
+		            socket.GetConnectionPort("Wws4");
+					connectionVal = SendLogin(context, socket);
+					
+					if(connectionVal != null && !connectionVal.Equals("reconnect"))
+					{
+						sockets.Add(connectionVal, socket);
+						break;
+					}
+					else
+						socket.Port = 0;
+        		}
+        		catch(Exception ex) { string hit = ex.Message; }
+            }
+
+			if(connectionVal != null && (connectionVal.Equals("reconnect") || connectionVal.Equals("break")  || connectionVal.StartsWith("Login Error")) || connectionVal == null)
+			{
+				if(socket != null)
+					socket.Disconnect();
+				throw new Exception("Unable to Establish UniRPC Connection\n" + connectionVal);
+			}
+
+			return connectionVal;
+        }
+        
+        private string SendLogin(HttpContext context, CombinedSocketIO socket)
+		{
+			socket.SetTimeOut(20000);
+			string username = Convert.ToString(context.Request.QueryString["user"]);
+            string password = Convert.ToString(context.Request.QueryString["password"]);
+            string loginString = context.Request.UserHostAddress + "\x7E" + username.ToUpper() + "\x7E" + password + "\x7E" + Assembly.GetExecutingAssembly().GetName().Version.ToString();
+
+			String result = socket.WriteLength(loginString);
+            socket.Disconnect();
+
+            if (string.IsNullOrEmpty(result))
+            	return "reconnect";
+
+            if (result.StartsWith(Convert.ToString('\x1B')))
+            {
+                string newPort = result.Substring(3, result.Length - 4);
+                int port = Convert.ToInt32(newPort);
+
+                Thread.Sleep(500);
+                try
+                {
+                    socket.ConnectSubPort(Convert.ToInt32(port));
+                    socket.SetTimeOut(0);
+                }
+                catch (Exception ex)
+                {
+                	if (ex.Message.Equals("reconnect"))
+                		throw;
+                	else
+                		return ex.Message;
+                }
+
+                return Guid.NewGuid().ToString();
+            }
+            else
+            {
+            	string resp = result.Replace('\xFE', '\n');
+				if(result.Contains("Expired") || result.Contains("available"))
+					return "reconnect";
+				else if(result.Contains("Invalid Login"))
+					return "break";
+				else    
+	                throw new Exception(resp);
+            }
+		}
+
+        public void ProcessRequest(HttpContext context)
+        {
+            try
+            {
+                byte[] data = new byte[context.Request.ContentLength];
+                context.Request.InputStream.Read(data, 0, data.Length);
+                string body = Encoding.GetEncoding("ISO-8859-1").GetString(data);
+
+                string session = null;
+
+                if (context.Request.QueryString["Session"] == null)
+                {
+                    session = GetSession(context);
+                }
+                else
+                {
+                    session = context.Request.QueryString["Session"];
+                }
+
+                if (!sockets.ContainsKey(session))
+	               	throw new Exception("Invalid Session Id - " + session);
+
+                CombinedSocketIO socket = sockets[session];
+
+                string result = String.Empty;
+
+                if (body.Equals(String.Empty))
+                {
+                    result = socket.ReadLength();
+                }
+                else
+                {
+                    socket.Write(body);
+                    result = socket.ReadLength();
+                }
+				
+				Stream stream = context.Response.OutputStream;
+				string length = result.Length.ToString("0000000000");
+
+				byte[] resp1 = Encoding.GetEncoding("ISO-8859-1").GetBytes(length);
+                byte[] resp = Encoding.GetEncoding("ISO-8859-1").GetBytes(result);
+                
+                stream.Write(resp1, 0, resp1.Length);
+                stream.Write(resp, 0, resp.Length);
+                stream.Close();
+                context.Response.AddHeader("Session", session);
+            }
+            catch (Exception ex)
+            {
+                context.Response.ContentType = "text/plain";
+                context.Response.Write(UI.GetError("Handler Error", ex));
+                context.Response.End();
+            }
+        }
+
+        public bool IsReusable
+        {
+            get { return true; }
+        }
+    }
+}
