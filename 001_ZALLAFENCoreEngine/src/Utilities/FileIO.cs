@@ -165,8 +165,6 @@ namespace ZALLAFEN.Core.Engine.Utilities
 
                     dest.Close();
                     dest = null;
-
-                    FileIO.CleanupFiles(new string[] { sourceFile });
                 }
             }
             catch (Exception e)

@@ -1,0 +1,18 @@
+using System;
+using System.Diagnostics;
+
+namespace ZALLAFEN.Core.Engine.Utilities
+{
+    public class LoggingFunctions
+    {
+        public static void WriteToEventLog(String message, EventLogEntryType type, String source, int eventId)
+        {
+            if (!EventLog.SourceExists(source))
+            {
+                EventLog.CreateEventSource(source, "Application");
+            }
+
+            EventLog.WriteEntry(source, message, type, eventId);
+        }
+    }
+}
