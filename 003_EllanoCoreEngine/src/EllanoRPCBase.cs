@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Linq;
 using ZALLAFEN.UV.Engine;
 using System.Net.Sockets;
@@ -422,9 +423,9 @@ namespace Ellano.Core.Engine
             EllanoRPCBase tempConnect = null;
             try
             {
-                tempConnect = new EllanoRPCBase("203.0.113.10", "listuser", "PASSWORD_PLACEHOLDER", "SYS", this.SubName);
+                tempConnect = new EllanoRPCBase(ConfigurationManager.AppSettings["ServerListHost"] ?? "203.0.113.10", "listuser", "PASSWORD_PLACEHOLDER", "SYS", this.SubName);
                 
-                string servers = tempConnect.ReadRecord("SY.CONT", "SY.UNISIMSVM", 0);
+                string servers = DynamicArrayExtract.raise(tempConnect.ReadRecord("SY.CONT", "SY.UNISIMSVM", 0));
 
                 string[] serverNames = DynamicArrayExtract.getValueFromArray(servers, new int[] { 1 }).Split(DynamicArrayExtract.vm);
                 for (int i = 0; i < serverNames.Length; i++)
