@@ -7,7 +7,6 @@ using System.Web.UI;
 
 using Ext.Net;
 
-using ZALLAFEN.Core.Engine.DML;
 using ZALLAFEN.Core.Engine.Utilities;
 
 using TalreFen.Core.Interfaces;

@@ -11,7 +11,6 @@ using Ellano.Core.Engine;
 using ZALLAFEN.Core.Engine.Utilities;
 using TalreFen.Core.Interfaces;
 using TalreFen.Core.Enums;
-using ZALLAFEN.Core.Engine.AM_Ext;
 
 namespace TalreFen.Core.Classes
 {

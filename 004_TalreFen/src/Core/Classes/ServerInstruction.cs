@@ -5,7 +5,6 @@ using Ext.Net;
 using TalreFen.Core.Enums;
 using TalreFen.Core.Interfaces;
 using ZALLAFEN.Core.Engine.Utilities;
-using TalreFen.Core.Components.Server.BarTypes;
 using System.IO;
 using System.Drawing;
 
@@ -344,10 +343,10 @@ namespace TalreFen.Core.Classes {
 
 		public static string GetDefaultString(IComponent component) {
 			var value = component.GetValue();
-			// Notify_Always reports any non-null value, including empty; Notify_Changes reports
+			// Notify_Always reports any non-null value, including empty; Notify_OnChange reports
 			// only non-empty values; every other mode reports null.
 			if ((component.FocusType == FocusNotify.Notify_Always && value != null) ||
-				(component.FocusType == FocusNotify.Notify_Changes && !string.IsNullOrEmpty(value)))
+				(component.FocusType == FocusNotify.Notify_OnChange && !string.IsNullOrEmpty(value)))
 				return value;
 
 			return null;

@@ -5,7 +5,7 @@ using TalreFen.Core.Enums;
 using Ext.Net;
 using TalreFen.Core.Interfaces;
 using TalreFen.Core.Components.Server;
-using TalreFen.Core.Configuration;
+using Button = Ext.Net.Button;
 
 namespace TalreFen.Core.Classes
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using TalreFen.Core.Classes;
-using TalreFen.Core.Components.Server.BarTypes;
 using TalreFen.Core.Enums;
 using TalreFen.Core.Interfaces;
 using ZALLAFEN.Core.Engine.Utilities;

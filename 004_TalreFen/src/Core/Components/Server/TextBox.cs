@@ -9,6 +9,7 @@ using TalreFen.Core.Interfaces;
 using TalreFen.Core.Enums;
 using TalreFen.Core.Classes;
 using ZALLAFEN.Core.Engine.Utilities;
+using IComponent = TalreFen.Core.Interfaces.IComponent;
 
 namespace TalreFen.Core.Components.Server
 {

@@ -1,0 +1,17 @@
+namespace TalreFen.Core.Enums
+{
+    /// <summary>
+    /// Slots of a component's additional property array; Button.cs and Label.cs read the same slots by number.
+    /// </summary>
+    public enum ScreenLoadAdd
+    {
+        AsLabel = 7,
+        Disabled = 9,
+        Alignment = 10,
+        OnFocus,
+        OnBlur,
+        F2Signal,
+        F3Signal,
+        F4Signal
+    }
+}
