@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.IO;
 using Ellano.Core.Engine;
 using Microsoft.Win32;
@@ -84,6 +85,8 @@ namespace Tests
             var rpc = new EllanoRPCBase(Host, "demouser", Password, "DEMO", "SY.START");
             Assert.Equal(0, rpc.GetConnectPort(Host));
 
+            // Never let the list dial its default address: the setting must point at the stand-in.
+            Assert.Equal(Host, ConfigurationManager.AppSettings["ServerListHost"]);
             var servers = rpc.GetServerList();
             Assert.Equal(4, servers.Count);
             Assert.Equal("127.0.0.1", servers["LIVE"]);
