@@ -155,7 +155,9 @@ namespace TalreFen
                 byte[] resp = Encoding.GetEncoding("ISO-8859-1").GetBytes(result);
                 
                 stream.Write(resp1, 0, resp1.Length);
-                stream.Write(resp, 0, resp.Length);
+                // An empty reply has no body to write: Mono's response stream refuses a write of nothing
+                if (resp.Length > 0)
+                    stream.Write(resp, 0, resp.Length);
                 stream.Close();
                 context.Response.AddHeader("Session", session);
             }
