@@ -1,6 +1,6 @@
 #!/usr/bin/env bash
 # Builds everything and runs all tests, starting what the tests need and stopping it afterwards:
-# the back-end server stand-in and slapd (tests/ldap) on 127.0.0.1.
+# the back-end server stand-in, the site (scripts/site.sh) and slapd (tests/ldap), all on 127.0.0.1.
 set -u
 cd "$(dirname "$0")/.."
 run=/tmp/talrefen-slapd
@@ -11,7 +11,8 @@ mono stubs/AppServer/bin/Debug/net48/AppServer.exe stubs/data > /tmp/appserver.l
 server=$!
 rm -rf $run && mkdir -p $run/data $run/eventlog
 (cd tests/ldap && slapd -f slapd.conf -h ldap://127.0.0.1:10389/) || exit 1
-trap 'kill $server $(cat $run/slapd.pid) 2>/dev/null' EXIT
+trap 'kill $server $(cat $run/slapd.pid) 2>/dev/null; bash scripts/site.sh stop' EXIT
+bash scripts/site.sh || exit 1
 for i in $(seq 1 50); do grep -q ready /tmp/appserver.log && break; sleep 0.2; done
 for i in $(seq 1 50); do ldapadd -x -H ldap://127.0.0.1:10389 -D cn=admin,dc=example,dc=test -w adminpass \
     -f tests/ldap/directory.ldif > /dev/null 2>&1 && break; sleep 0.2; done

@@ -26,7 +26,7 @@ namespace Tests
             socket.ConnectSubPort(Convert.ToInt32(reply.Substring(3, reply.Length - 4)));
 
             Assert.Contains("SessAccýýDEMO", socket.WriteLength("Login"));
-            Assert.Equal("StatusýýScreen 800 x 600", socket.WriteLength("Client.Infoý800ü600"));
+            Assert.Equal("StatusýýWelcome Demo User, screen 800 x 600", socket.WriteLength("Client.Infoý800ü600"));
             Assert.Equal(string.Empty, socket.WriteLength("Disconnect"));
             socket.Disconnect();
 
@@ -119,7 +119,7 @@ namespace Tests
             Assert.False(string.IsNullOrEmpty(web.SessionId));
 
             web.Connect("http://127.0.0.1:2380/unique/ADM.uni?ReadOnly=1&Session=" + web.SessionId);
-            Assert.Equal("StatusýýScreen 640 x 480", web.WriteLength("Client.Infoý640ü480"));
+            Assert.Equal("StatusýýWelcome Demo User, screen 640 x 480", web.WriteLength("Client.Infoý640ü480"));
 
             web.Connect("http://127.0.0.1:2380/unique/ADM.uni");
             Assert.Null(web.WriteLength("ADM~DEMOUSER~wrong~127.0.0.1~Unix"));

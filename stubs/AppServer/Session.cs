@@ -110,7 +110,7 @@ namespace AppServer
                         "Client.Info.Request");
                 case "Client.Info":
                     string[] size = (f.Length > 1 ? f[1] : string.Empty).Split(SM);
-                    return Join(VM, "Status", string.Empty, "Screen " + size[0] + " x " + (size.Length > 1 ? size[1] : "?"));
+                    return Join(VM, "Status", string.Empty, "Welcome " + user.FullName + ", screen " + size[0] + " x " + (size.Length > 1 ? size[1] : "?"));
                 case "MenuRun":
                     return MenuRun(f);
                 case "Question.Answer":

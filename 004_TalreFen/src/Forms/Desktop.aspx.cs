@@ -17,7 +17,7 @@ using MenuItem = TalreFen.Core.Classes.MenuItem;
 
 namespace TalreFen.Forms
 {
-    public partial class Desktop : Page, IPanelContainer
+    public partial class Desktop : Page, IPanelContainer, IPostBackEventHandler
     {
         private ServerInstruction instruction = null;
 
@@ -449,6 +449,19 @@ namespace TalreFen.Forms
         {
             string data = Convert.ToString(e.ExtraParams["Action"]);
             Communicate("MenuRun", data);
+        }
+
+        /// <summary>
+        /// The message boxes' callbacks (sendAck, sendAnswer) post back to the page with the acknowledgement
+        /// or the answer, which go on to the server
+        /// </summary>
+        public void RaisePostBackEvent(string eventArgument)
+        {
+            string[] reply = Language.FormulateArray(eventArgument, Functions.VM, 2);
+            if (reply[0].Equals("Message.Ack") || reply[0].Equals("Question.Answer"))
+            {
+                Communicate(reply[0], reply[0].Equals("Question.Answer") ? reply[1] : null);
+            }
         }
     }
 }
