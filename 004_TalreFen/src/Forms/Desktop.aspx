@@ -2,6 +2,7 @@
 <!DOCTYPE html>
 <html>
 <head id="Head1" runat="server">
+    <meta charset="utf-8" />
     <title></title>
     <script type="text/javascript">
         // Adds a tab with that title to tabPanel, showing the screen for the session.
