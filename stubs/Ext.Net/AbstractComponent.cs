@@ -154,28 +154,17 @@ namespace Ext.Net
     {
         public SerializationOptions(string name, JsonMode mode)
         {
-            Name = name;
-            Mode = mode;
         }
-
-        public string Name { get; private set; }
-
-        public JsonMode Mode { get; private set; }
     }
 
+    /// <summary>A client config option; the component renders it as a data- attribute when it is not the default.</summary>
     public class ConfigOption
     {
         public ConfigOption(string name, SerializationOptions options, object defaultValue, object value)
         {
-            Name = name;
-            Options = options;
             DefaultValue = defaultValue;
             Value = value;
         }
-
-        public string Name { get; private set; }
-
-        public SerializationOptions Options { get; private set; }
 
         public object DefaultValue { get; private set; }
 
