@@ -60,9 +60,17 @@ namespace AppServer
             };
         }
 
+        /// <summary>The user's menu items; none for a user with no menu record.</summary>
         public string[] Menu(User user)
         {
-            return Read("SYS", "SY.MENUS", user.Name).Split(DynamicArrayExtract.am);
+            try
+            {
+                return Read("SYS", "SY.MENUS", user.Name).Split(DynamicArrayExtract.am);
+            }
+            catch (Exception)
+            {
+                return new string[0];
+            }
         }
 
         private static string Attribute(string record, int position)

@@ -33,7 +33,11 @@ namespace AppServer
             while (true)
             {
                 HttpListenerContext context = http.GetContext();
-                new Thread(() => Serve(context)) { IsBackground = true }.Start();
+                new Thread(() =>
+                {
+                    try { Serve(context); }
+                    catch (Exception e) { Console.WriteLine("AppServer: " + e.Message); }
+                }) { IsBackground = true }.Start();
             }
         }
 
@@ -159,6 +163,10 @@ namespace AppServer
                 byte[] reply = Latin1.GetBytes(Frame(session.Command(request)));
                 context.Response.ContentLength64 = reply.Length;
                 context.Response.OutputStream.Write(reply, 0, reply.Length);
+            }
+            catch (Exception e)
+            {
+                Refuse(context, e.Message);
             }
             finally
             {

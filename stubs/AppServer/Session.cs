@@ -70,9 +70,9 @@ namespace AppServer
                         File.WriteAllText(Path.Combine(data.Root, account, file, id), record, Program.Latin1);
                         goto case "UNLOCKREC";
                     case "UNLOCKREC":
-                        if (files.ContainsKey(file) && files[file].RecordID == id)
+                        if (files.ContainsKey(file))
                         {
-                            files[file].UnlockRecord();
+                            files[file].UnlockRecord(id);
                         }
                         break;
                     default:

@@ -70,11 +70,17 @@ namespace IBMU2.UODOTNET
 
         public void UnlockRecord()
         {
+            UnlockRecord(RecordID);
+        }
+
+        public void UnlockRecord(string id)
+        {
             lock (locks)
             {
-                if (IsRecordLocked())
+                UniFile owner;
+                if (locks.TryGetValue(Path.Combine(filePath, id), out owner) && owner == this)
                 {
-                    locks.Remove(Path.Combine(filePath, RecordID));
+                    locks.Remove(Path.Combine(filePath, id));
                 }
             }
         }
