@@ -117,9 +117,11 @@ namespace Tests
             web.Connect("http://127.0.0.1:2380/unique/ADM.uni");
             Assert.StartsWith("MenuLoadýý", web.WriteLength("ADM~DEMOUSER~" + Password + "~127.0.0.1~Unix"));
             Assert.False(string.IsNullOrEmpty(web.SessionId));
+            web.Disconnect();
 
             web.Connect("http://127.0.0.1:2380/unique/ADM.uni?ReadOnly=1&Session=" + web.SessionId);
             Assert.Equal("StatusýýWelcome Demo User, screen 640 x 480", web.WriteLength("Client.Infoý640ü480"));
+            web.Disconnect();
 
             web.Connect("http://127.0.0.1:2380/unique/ADM.uni");
             Assert.Null(web.WriteLength("ADM~DEMOUSER~wrong~127.0.0.1~Unix"));

@@ -110,7 +110,7 @@ namespace Tests
             Assert.Contains(">DEMOUSER</span>", page);
             Assert.Contains(">DEMO</span>", page);
             Assert.Contains(">" + DateTime.Today.ToString("dd MMM yyyy") + "</span>", page);
-            Assert.Contains("window.setTitle('Unique -  - Demo Trading Ltd');", browser.Scripts);
+            Assert.Contains("window.setTitle('Unique - 127.0.0.1 - Demo Trading Ltd');", browser.Scripts);
             Assert.Contains("Welcome Demo User, screen 1024 x 768</span>", page);
             Assert.Contains("value=\"Customers\" onclick", page);
             Assert.Contains("value=\"Sales Report\" onclick", page);
@@ -128,13 +128,21 @@ namespace Tests
         }
 
         [Fact]
-        public void WrongPasswordStaysOnTheLoginPage()
+        public void RefusedLoginsLeaveTheNextLoginFree()
         {
             var browser = new Browser();
-            browser.Login("0", "127.0.0.1", "wrong");
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            for (int i = 0; i < 2; i++)
+            {
+                browser.Login("0", "127.0.0.1", "wrong");
+                Assert.EndsWith("/Default.aspx", browser.Url);
+                Assert.Contains("Unable to perform Login", browser.Scripts);
+            }
+            browser.Login("0", "127.0.0.1");
 
-            Assert.EndsWith("/Default.aspx", browser.Url);
-            Assert.Contains("Unable to perform Login", browser.Scripts);
+            Assert.EndsWith("/Forms/Desktop.aspx", browser.Url);
+            Assert.Contains("window.setTitle('Unique - 127.0.0.1 - Demo Trading Ltd');", browser.Scripts);
+            Assert.True(clock.Elapsed.TotalSeconds < 8, "took " + clock.Elapsed);
         }
 
         [Fact]

@@ -240,10 +240,6 @@ namespace Ellano.Core.Engine
                 // ToString on null throws.
                 this.SessionId = socket.GetResponse().Headers["Session"].ToString();
 
-                // Closing the response frees its connection; left open, a third request to the same
-                // host waits for one until it times out.
-                socket.GetResponse().Close();
-
                 return data;
             }
             finally

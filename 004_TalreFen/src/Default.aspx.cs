@@ -54,7 +54,7 @@ namespace TalreFen
         public void Login(string user, string password, string host, string type, Page page, int width, int height)
 		{
         	Session["ConnectType"] = type;
-			Session["Host"] = host;
+			Session["ServerName"] = host;
 			Session["baseSessionId"] = null;
 			Session["BrowserWidth"] = width;
 			Session["BrowserHeight"] = height;

@@ -47,7 +47,8 @@ namespace TalreFen
 					
 					if(connectionVal != null && !connectionVal.Equals("reconnect"))
 					{
-						sockets.Add(connectionVal, socket);
+						if(!connectionVal.Equals("break"))
+							sockets.Add(connectionVal, socket);
 						break;
 					}
 					else

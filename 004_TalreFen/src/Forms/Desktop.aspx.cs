@@ -197,7 +197,7 @@ namespace TalreFen.Forms
 
         public void ShowMessage(string[] data, MessageType type)
         {
-            this.instruction.ShowMessage(data, type);
+            (this.instruction ?? new ServerInstruction(this)).ShowMessage(data, type);
         }
 
         public void UpdateStatusBar(string[] data, MessageType type, StatusBarStatusConfig config, string style)

@@ -197,9 +197,16 @@ namespace TalreFen.Core.Classes
         {
             WebSocketIO service = new WebSocketIO();
             service.Connect(connectUrl);
-            string result = service.WriteLength(data);
+            try
+            {
+                string result = service.WriteLength(data);
 
-            return new string[] { result, service.SessionId };
+                return new string[] { result, service.SessionId };
+            }
+            finally
+            {
+                service.Disconnect();
+            }
         }
 
         public static Ext.Net.Icon GetIcon(string data)
