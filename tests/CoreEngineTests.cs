@@ -4,6 +4,8 @@ using System.Globalization;
 using System.IO;
 using System.Text;
 using System.Threading;
+using System.Web;
+using System.Web.Hosting;
 using System.Xml;
 using Xunit;
 using ZALLAFEN.Core.Engine.BaseClasses;
@@ -102,6 +104,7 @@ namespace Tests
         public void FormatThroughFormatProvider()
         {
             Assert.Equal("ABC and 1,234.50", string.Format(new Formatting(), "{0:u} and {1:nnsupp}", "abc", "1234.5"));
+            Assert.Equal("Name: Ann, total 12.50", string.Format(new Formatting(), "Name: {0}, total {1:nnsupp}", "Ann", 12.5));
         }
 
         [Fact]
@@ -130,8 +133,8 @@ namespace Tests
                 culture.DateTimeFormat.ShortDatePattern = "yyyyMMdd";
                 Thread.CurrentThread.CurrentCulture = culture;
 
-                Assert.Equal(new DateTime(2024, 1, 31).ToLocalTime().ToString(), Formatting.FormatData("d", "20240131"));
-                Assert.Equal(new DateTime(2024, 1, 31, 10, 0, 0).ToLocalTime().ToString(), Formatting.FormatData("d", "2024-01-31 10:00"));
+                Assert.Equal(new DateTime(2024, 1, 31).ToLocalTime().ToString("d"), Formatting.FormatData("d", "20240131"));
+                Assert.Equal(new DateTime(2024, 1, 31, 10, 0, 0).ToLocalTime().ToString("d"), Formatting.FormatData("d", "2024-01-31 10:00"));
                 Assert.Equal("not a date", Formatting.FormatData("d", "not a date"));
                 Assert.Equal(string.Empty, Formatting.FormatData("d", DBNull.Value));
                 Assert.Equal(string.Empty, Formatting.FormatData("d", ""));
@@ -173,6 +176,22 @@ namespace Tests
             Assert.Equal("application/pdf", Web.GetMIMEType(".pdf"));
             Assert.Equal("image/png", Web.GetMIMEType("png"));
             Assert.Equal("application/octet-stream", Web.GetMIMEType(".exe"));
+
+            // A request switches this process's configuration to System.Web's, which the server list test reads: another domain
+            AppDomain domain = AppDomain.CreateDomain("web", null, AppDomain.CurrentDomain.SetupInformation);
+            domain.DoCallBack(RootsOfTwoApplications);
+            Assert.Equal("http://127.0.0.1/ http://127.0.0.1/shop/", domain.GetData("roots"));
+            AppDomain.Unload(domain);
+        }
+
+        private static void RootsOfTwoApplications()
+        {
+            string roots = string.Empty;
+            foreach (string app in new[] { "/", "/shop" })
+            {
+                roots += " " + Web.GetRoot(new HttpContext(new SimpleWorkerRequest(app, Directory.GetCurrentDirectory(), "x.aspx", "", new StringWriter())).Request);
+            }
+            AppDomain.CurrentDomain.SetData("roots", roots.Trim());
         }
 
         private class Customer : XmlObjectBase
@@ -227,6 +246,7 @@ namespace Tests
             reporter.UpdateProgress(90, "Almost");
             Assert.Equal(90, reporter.Value);
             Assert.Equal("Almost", reporter.Description);
+            Assert.Equal(2, reporter.ProgressType);
         }
     }
 }

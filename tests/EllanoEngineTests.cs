@@ -1,6 +1,10 @@
 using System;
 using System.Configuration;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
 using Ellano.Core.Engine;
 using Microsoft.Win32;
 using Xunit;
@@ -32,6 +36,43 @@ namespace Tests
 
             Assert.Equal(new[] { "a", "b", "", "" }, CombinedSocketIO.FormulateArray("aþb", 'þ', 4));
             Assert.Equal(new[] { "a", "b" }, CombinedSocketIO.FormulateArray("aþb", 'þ', 1));
+
+            // A server that closes in the middle of a reply ends the read
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            Task.Run(() =>
+            {
+                using (TcpClient peer = listener.AcceptTcpClient())
+                {
+                    peer.GetStream().Read(new byte[15], 0, 15);
+                    peer.GetStream().Write(Encoding.ASCII.GetBytes("0000000100abc"), 0, 13);
+                }
+            });
+            var cut = new CombinedSocketIO(Host, port);
+            cut.Connect();
+            var cutReply = Task.Run(() => cut.WriteLength("Login"));
+            Assert.True(cutReply.Wait(5000), "the read did not end");
+            Assert.Null(cutReply.Result);
+            listener.Stop();
+
+            // The session port opens only when the tenth attempt starts: that attempt connects
+            listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int subPort = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            var late = new CombinedSocketIO(Host, 0);
+            late.ProcessOccured += e =>
+            {
+                if (e.ProgressDescription.StartsWith("Attempt 10"))
+                {
+                    (listener = new TcpListener(IPAddress.Loopback, subPort)).Start();
+                }
+            };
+            late.ConnectSubPort(subPort);
+            Assert.True(late.IsConnected());
+            late.Disconnect();
+            listener.Stop();
         }
 
         [Fact]

@@ -34,6 +34,7 @@ namespace Tests
 
             Assert.Equal("A" + AM + "B" + AM + AM + AM + "y", DynamicArrayExtract.setValueInArray("A" + AM + "B", "y", new[] { 5 }));
             Assert.Throws<Exception>(() => DynamicArrayExtract.setValueInArray("A", "y", new[] { 0 }));
+            Assert.Equal("A" + AM + "B", DynamicArrayExtract.lower(DynamicArrayExtract.raise("A" + AM + "B")));
         }
 
         [Fact]
@@ -42,7 +43,7 @@ namespace Tests
             Assert.Equal(3, DynamicArrayExtract.Count("A" + AM + "1" + VM + "2" + VM + "3", new[] { 2 }));
             Assert.Equal(1, DynamicArrayExtract.Count("A", new[] { 4 }));
             Assert.Equal("B" + AM + "C", DynamicArrayExtract.deleteField("A" + AM + "B" + AM + "C"));
-            Assert.Equal("A", DynamicArrayExtract.deleteField("A"));
+            Assert.Equal(string.Empty, DynamicArrayExtract.deleteField("A"));
         }
     }
 

@@ -71,9 +71,9 @@ namespace ZALLAFEN.UV.Engine
 		{
 			int counter;
 
-			// Shifts each mark from 240 to 254 down one level, so 254 becomes 253; ascending order
+			// Shifts each mark from 240 to 255 down one level, so 254 becomes 253; ascending order
 			// keeps a character from being moved twice.
-			for (counter = 240; counter < 255; counter++)
+			for (counter = 240; counter <= 255; counter++)
 			{
 				data = data.Replace((char)counter, (char)(counter - 1));
 			}
@@ -248,13 +248,13 @@ namespace ZALLAFEN.UV.Engine
 		/// <returns>Result after deleting field.</returns>
 		public static String deleteField(String valueString)
 		{
-			String value = valueString;
+			String value = String.Empty;
 			int fpos = valueString.IndexOf(am);
 
 			if (fpos > -1)
 			{
-				// Drops the first field and its am; input without an am is returned unchanged, not
-				// emptied.
+				// Drops the first field and its am; input without an am is a single field, so
+				// nothing is left.
 				value = valueString.Remove(0, fpos + 1);
 			}
 

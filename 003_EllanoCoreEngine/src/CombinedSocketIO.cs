@@ -277,7 +277,7 @@ namespace Ellano.Core.Engine
                 byte[] b = new byte[Math.Min(bytelen, (long)READ_BLOCK_SIZE)];
                 int readLen = ReadBytes(b);
 
-                if (readLen == -1)
+                if (readLen <= 0)
                 {
                     try
                     {
@@ -497,7 +497,7 @@ namespace Ellano.Core.Engine
                     continue;
                 }
             }
-            if (i == 10)
+            if (!this.IsConnected())
             {
                 this.UpdateProgress(10, "Attempt Timeout...");
                 throw new Exception("reconnect");

@@ -27,7 +27,7 @@ namespace ZALLAFEN.Core.Engine.BaseClasses
 
         public virtual void UpdateProgress(int value, String desc)
         {
-            var p = new ProgressEventArgs(value, desc);
+            var p = new ProgressEventArgs(value, desc) { ProgressType = this.ProgressType };
             this.UpdateProgress(p);
         }
 

@@ -98,7 +98,7 @@ namespace ZALLAFEN.Core.Engine.Utilities
 
                 return doubleValue.ToString("#,###,##0"); ;
             }
-            else if (format.Equals("empty"))
+            else if (format == "empty")
                 return String.Empty;
 
             //Date/Time
@@ -114,7 +114,7 @@ namespace ZALLAFEN.Core.Engine.Utilities
                 try
                 {
                     DateTime d = Convert.ToDateTime(arg.ToString());
-                    return d.ToLocalTime().ToString();
+                    return d.ToLocalTime().ToString("d");
 
                 }
                 catch (Exception)
@@ -123,7 +123,7 @@ namespace ZALLAFEN.Core.Engine.Utilities
                     {
                         string formatPattern = UI.GetDatePattern();
                         DateTime df = DateTime.ParseExact(arg.ToString(), formatPattern, System.Globalization.DateTimeFormatInfo.InvariantInfo);
-                        return df.ToLocalTime().ToString();
+                        return df.ToLocalTime().ToString("d");
                     }
                     catch (Exception)
                     {

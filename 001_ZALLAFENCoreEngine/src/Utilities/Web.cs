@@ -47,7 +47,7 @@ namespace ZALLAFEN.Core.Engine.Utilities
             site.Append( url.Scheme );
             site.Append( "://" );
             site.Append( url.Authority ); 
-            site.Append( request.ApplicationPath + "/");
+            site.Append( request.ApplicationPath.TrimEnd('/') + "/");
                                     
             return site.ToString();        
         }       
