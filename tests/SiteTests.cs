@@ -114,6 +114,8 @@ namespace Tests
             Assert.Contains("Welcome Demo User, screen 1024 x 768</span>", page);
             Assert.Contains("value=\"Customers\" onclick", page);
             Assert.Contains("value=\"Sales Report\" onclick", page);
+            Assert.Single(Regex.Matches(page, "value=\"Monthly\""));
+            Assert.Contains("value=\"Month Totals\" onclick", page);
             Assert.Contains("Screen Actions", page);
         }
 

@@ -115,6 +115,7 @@ namespace Tests
             ToolbarButton.AddButton("Reset", buttons);
             ToolbarButton.AddButton("Reset", buttons);
             ToolbarButton.AddButton("Refund", buttons);
+            ToolbarButton.AddButton("Refund", buttons);
             Assert.Equal(new[] { "btn_Reset", "btn_Refund" }, buttons.Select(b => b.Id));
             Assert.Equal(ToolbarButtonType.OtherButton, buttons[1].Group);
             Assert.Equal("click here to Refund", buttons[1].ToolTip);
@@ -125,10 +126,8 @@ namespace Tests
             ToolbarButton.AddGroup(ToolbarButtonType.CommandButton, buttons);
             Assert.Equal(5, buttons.Count);
 
-            string tip = buttons[0].ToolTip;
-            ToolbarButton.ChangeTip("Reset", "start again", buttons);
-            Assert.Equal("click here to start again", buttons[0].ToolTip);
-            buttons[0].ToolTip = tip;
+            ToolbarButton.ChangeTip("Refund", "pay back", buttons);
+            Assert.Equal("click here to pay back", buttons[1].ToolTip);
         }
 
         [Fact]
@@ -141,6 +140,7 @@ namespace Tests
 
             ToolbarButton.UpdateToolbar(bar, grid);
             Assert.True(drill.Items[0].Enabled);
+            Assert.False(drill.Items[1].Enabled);
             Assert.True(bar.Items.Find(m => m.ID == "grid").Enabled);
             Assert.False(bar.Items.Find(m => m.ID == "export").Enabled);
 
@@ -175,13 +175,13 @@ namespace Tests
             var container = new RecordingContainer();
             var instruction = new ServerInstruction(container);
 
-            instruction.ShowMessage(new[] { "ErrStatus", "failed", "", "B", "" }, MessageType.ErrorRevertStatus);
+            instruction.ShowMessage(new[] { "ErrStatus", "failed", "", "", "" }, MessageType.ErrorRevertStatus);
             Assert.Equal("failed", container.Config.Text);
             Assert.Equal(Icon.Exclamation, container.Config.Icon);
-            Assert.Equal("color:#0000FF; font-weight:bold;", container.Style);
+            Assert.Equal("x-status-error-text", container.Style);
 
             instruction.ShowMessage(new[] { "ErrStatus", "failed", "", "B" }, MessageType.ErrorStatus);
-            Assert.Equal("x-status-error-text", container.Style);
+            Assert.Equal("color:#0000FF; font-weight:bold;", container.Style);
 
             instruction.ShowMessage(new[] { "Status", "", "done" }, MessageType.InfoStatus);
             Assert.Equal("done", container.Config.Text);
@@ -225,8 +225,10 @@ namespace Tests
                     instruction.ShowMessage(new[] { "Transfer", "", "file" }, MessageType.TransferProgress);
                 }
 
-                Assert.Equal(new[] { "TransferNext=abc", "TransferNext=def", closing + "=g\0\0" }, container.Sent);
+                Assert.Equal(new[] { "TransferNext=abc", "TransferNext=def", closing + "=g" }, container.Sent, StringComparer.Ordinal);
                 Assert.Equal(3, container.Calls.Count(c => c == "UpdateFileProgress"));
+                instruction.ShowMessage(new[] { "Display", "", "x", "50" }, MessageType.Progress);
+                Assert.Contains("StartProgress", container.Calls);
             }
             finally
             {

@@ -429,14 +429,13 @@ namespace TalreFen.Forms
             }
             else
             {
+                sub = new Button(item.Title);
+                sub.Icon = (Ext.Net.Icon)883;
                 foreach (MenuItem subItem in item.SubItems)
                 {
-                    sub = new Button(item.Title);
-                    sub.Icon = (Ext.Net.Icon)883;
-
                     BuildMenu(sub, subItem);
-                    menu.Add(sub);
                 }
+                menu.Add(sub);
             }
 
             if (topMenu.Menu.Count == 0)

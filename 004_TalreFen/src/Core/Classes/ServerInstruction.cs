@@ -169,9 +169,9 @@ namespace TalreFen.Core.Classes {
 				config.Text = data[1];
 				styleValue = "x-status-error-text";
 
-				// data[3] is read only when there are at least five fields; an empty colour keeps
+				// data[3] is read only when there are at least four fields; an empty colour keeps
 				// the error style class.
-				if (data.Length > 4) {
+				if (data.Length > 3) {
 					if (!data[3].Equals(string.Empty))
 					styleValue = string.Format("color:{0}; font-weight:bold;", Functions.GetHTMLColor(Functions.GetColor(data[3], Color.Red)));
 				}
@@ -322,15 +322,16 @@ namespace TalreFen.Core.Classes {
 					else
 						type = "ExcelCSV";
 
-					Container.Communicate(type + ".Closed", new string(bytes));
+					Container.Communicate(type + ".Closed", new string(bytes, 0, readBytes));
+					InProgress = false;
 					Ext.Net.X.Msg.Hide();
 				} else {
 					UploadBytes += readBytes;
 					var useBytes = (float)((float)UploadBytes / (float)bytesLen) * 100;
 					Ext.Net.X.Msg.UpdateProgress(useBytes, "Uploading File: " + Math.Round(useBytes) + "% complete.");
 
-					// The whole buffer is sent even when the read was short.
-					Container.Communicate("TransferNext", new String(bytes));
+					// Only the characters read are sent, even when the read was short.
+					Container.Communicate("TransferNext", new String(bytes, 0, readBytes));
 				}
 			} finally {
 				if (reader != null) {

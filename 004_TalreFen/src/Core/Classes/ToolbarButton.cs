@@ -148,10 +148,10 @@ namespace TalreFen.Core.Classes
                    return;
                 }
             }
-            else
+            else if (buttons.Find(m => m.Key == button) == null)
             {
                 //Need to build a New Button
-                buttons.Add(new ToolbarButton() { Id = "btn_" + button, Group = ToolbarButtonType.OtherButton, Command = button, ToolTip = "click here to " + button, Icon = Icon.Add});
+                buttons.Add(new ToolbarButton() { Key = button, Id = "btn_" + button, Group = ToolbarButtonType.OtherButton, Command = button, ToolTip = "click here to " + button, Icon = Icon.Add});
             }
         }
 
@@ -246,20 +246,22 @@ namespace TalreFen.Core.Classes
         /// <param name="bar">The curren active Toolbar</param>
         /// <param name="component">Component that is active</param>
         public static void UpdateToolbar(Toolbar bar, IComponent component) { 
-            // Function buttons are only ever enabled here, never disabled, so a drill button stays
-            // enabled when the active component changes to one that does not list it.
+            // Function buttons are enabled when the active component lists them and disabled when it
+            // does not.
             List<string> groupBarOptions = component.BarOptions;
             List<ToolbarButton> toolButtons = GetToolBarButtons();
             List<ToolbarButton> functionButtons = toolButtons.FindAll(m => m.Group == ToolbarButtonType.FunctionButton);
             foreach(ToolbarButton button in functionButtons ) {
-                if(groupBarOptions.Contains(button.Key)) { 
-                   ButtonGroup drillGroup = (ButtonGroup)bar.Items.Find(m => m.ID == "drill");
-                   if(drillGroup != null) {
-                     // Finding the drill group does not guarantee the button is in it; if it is
-                     // missing, the cast result is null and Enable throws.
-                     Button functionButton = (Button)drillGroup.Items.Find(n => n.ID == button.Id);
-                     functionButton.Enable(true);
-                   }
+                ButtonGroup drillGroup = (ButtonGroup)bar.Items.Find(m => m.ID == "drill");
+                if(drillGroup != null) {
+                  // Finding the drill group does not guarantee the button is in it; if it is
+                  // missing, the cast result is null and Enable throws.
+                  Button functionButton = (Button)drillGroup.Items.Find(n => n.ID == button.Id);
+                  if(groupBarOptions.Contains(button.Key)) {
+                    functionButton.Enable(true);
+                  }else{
+                    functionButton.Disable(true);
+                  }
                 }
             }
             //Check for a Grid and enable the Toolbar button
