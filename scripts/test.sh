@@ -17,4 +17,12 @@ for i in $(seq 1 50); do grep -q ready /tmp/appserver.log && break; sleep 0.2; d
 for i in $(seq 1 50); do ldapadd -x -H ldap://127.0.0.1:10389 -D cn=admin,dc=example,dc=test -w adminpass \
     -f tests/ldap/directory.ldif > /dev/null 2>&1 && break; sleep 0.2; done
 
-MONO_EVENTLOG_TYPE=local:$run/eventlog dotnet test TalreFen.sln --no-build
+# Mono's LDAP client aborts its reader thread when a connection closes, and now and then that takes the whole
+# test host down (about one run in fifteen, seen only with the directory tests): a run that ends that way,
+# and only that way, runs again
+for try in 1 2 3; do
+    MONO_EVENTLOG_TYPE=local:$run/eventlog dotnet test TalreFen.sln --no-build 2>&1 | tee $run/test.log
+    status=${PIPESTATUS[0]}
+    grep -q "Test host process crashed" $run/test.log || break
+done
+exit $status

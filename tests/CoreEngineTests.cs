@@ -75,7 +75,8 @@ namespace Tests
             Thread copy = new Thread(() => FileIO.CopyFile(src, Path.Combine(dir, "dest")));
             copy.Start();
             Thread.Sleep(300);
-            File.WriteAllText(src, "late");
+            File.WriteAllText(src + ".part", "late");
+            File.Move(src + ".part", src);
             copy.Join();
 
             Assert.Equal("late", File.ReadAllText(Path.Combine(dir, "dest")));
@@ -181,7 +182,6 @@ namespace Tests
             AppDomain domain = AppDomain.CreateDomain("web", null, AppDomain.CurrentDomain.SetupInformation);
             domain.DoCallBack(RootsOfTwoApplications);
             Assert.Equal("http://127.0.0.1/ http://127.0.0.1/shop/", domain.GetData("roots"));
-            AppDomain.Unload(domain);
         }
 
         private static void RootsOfTwoApplications()
