@@ -19,10 +19,12 @@ for i in $(seq 1 50); do ldapadd -x -H ldap://127.0.0.1:10389 -D cn=admin,dc=exa
 
 # Mono's LDAP client aborts its reader thread when a connection closes, and now and then that takes the whole
 # test host down (about one run in fifteen, seen only with the directory tests): a run that ends that way,
-# and only that way, runs again
+# and only that way, runs again; only the last run's output is shown, so that its counts are the ones read
 for try in 1 2 3; do
-    MONO_EVENTLOG_TYPE=local:$run/eventlog dotnet test TalreFen.sln --no-build 2>&1 | tee $run/test.log
-    status=${PIPESTATUS[0]}
+    MONO_EVENTLOG_TYPE=local:$run/eventlog dotnet test TalreFen.sln --no-build > $run/test.log 2>&1
+    status=$?
     grep -q "Test host process crashed" $run/test.log || break
+    echo "the test host crashed; running the tests again"
 done
+cat $run/test.log
 exit $status
