@@ -1,6 +1,7 @@
 // Stand-in for the back-end application server, which can't be had. It speaks what the clients in
-// 003 and 004 send and read (shared/PROTOCOL.md), all on 127.0.0.1: port discovery on 2300, a login
-// port for each application, a session port per login, and the HTTP "NetBasic" endpoint.
+// 003 and 004 send and read, all on 127.0.0.1: port discovery on 2300, a login port for each
+// application, a session port per login, and the HTTP "NetBasic" endpoint. A message is its length in
+// 10 digits, then its text (ISO-8859-1).
 // Usage: mono AppServer.exe [data folder] (default stubs/data)
 using System;
 using System.Collections.Generic;
