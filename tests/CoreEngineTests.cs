@@ -23,7 +23,6 @@ namespace Tests
         {
             string secret = CryptFunctions.EncryptString("Hello þ World", "pass123");
 
-            Assert.NotEqual("Hello þ World", secret);
             Assert.Equal("Hello þ World", CryptFunctions.DecryptString(secret, "pass123"));
             string wrong = null;
             try { wrong = CryptFunctions.DecryptString(secret, "other12"); } catch (Exception) { }

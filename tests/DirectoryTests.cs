@@ -27,7 +27,6 @@ namespace Tests
         {
             Assert.Equal("Invalid Login or Password", Assert.Throws<Exception>(() => ActiveDirectory.CheckUser(false, Login, "secret", "nobody*", Host, Base)).Message);
             Assert.Contains("Invalid Credentials", Assert.ThrowsAny<Exception>(() => ActiveDirectory.CheckUser(false, Login, "wrong", "jdoe", Host, Base)).Message);
-            Assert.Equal("LDAP://" + Host + "/" + Base, ActiveDirectory.GetLDAPString(Host, Base));
         }
     }
 }

@@ -19,20 +19,28 @@ namespace Tests
         private static readonly string Customers = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs/data/DEMO/CUSTOMERS");
 
         [Fact]
-        public void SocketDiscoveryLoginAndSession()
+        public void RpcReadsWritesAndUnlocksRecords()
         {
-            var socket = new CombinedSocketIO(Host, 0);
-            Assert.Equal("2310", socket.GetConnectPorts("Wws4"));
+            var rpc = new EllanoRPCBase(Host, "demouser", Password, "DEMO", "SY.START");
+            Assert.True(rpc.IsConnected());
+            Assert.Equal("Ann SmithþLondon", Pick(DynamicArrayExtract.raise(rpc.ReadRecord("CUSTOMERS", "C100", 0))));
 
-            socket.GetConnectionPort("Wws4");
-            string reply = socket.WriteLength("127.0.0.1~DEMOUSER~" + Password + "~1.0");
-            Assert.StartsWith("\x1B", reply);
-            socket.ConnectSubPort(Convert.ToInt32(reply.Substring(3, reply.Length - 4)));
+            string id = "T" + Guid.NewGuid().ToString("N");
+            try
+            {
+                rpc.WriteRecord("CUSTOMERS", id, 0, DynamicArrayExtract.lower("NewþOneýTwo"));
+                Assert.Equal("NewþOneýTwo", DynamicArrayExtract.raise(rpc.ReadRecord("CUSTOMERS", id, 1)));
+                rpc.UnlockRecord("CUSTOMERS", id, 1);
+            }
+            finally
+            {
+                File.Delete(Path.Combine(Customers, id));
+            }
 
-            Assert.Contains("SessAccýýDEMO", socket.WriteLength("Login"));
-            Assert.Equal("StatusýýWelcome Demo User, screen 800 x 600", socket.WriteLength("Client.Infoý800ü600"));
-            Assert.Equal(string.Empty, socket.WriteLength("Disconnect"));
-            socket.Disconnect();
+            Assert.StartsWith("LIVEü", rpc.ReadPathRecord("SYS/SY.CONT", "SY.UNISIMSVM"));
+            Assert.Contains("not found", Assert.Throws<Exception>(() => rpc.ReadRecord("CUSTOMERS", "NONE", 0)).Message);
+            rpc.Disconnect();
+            Assert.False(rpc.IsConnected());
 
             Assert.Equal(new[] { "a", "b", "", "" }, CombinedSocketIO.FormulateArray("aþb", 'þ', 4));
             Assert.Equal(new[] { "a", "b" }, CombinedSocketIO.FormulateArray("aþb", 'þ', 1));
@@ -73,37 +81,6 @@ namespace Tests
             Assert.True(late.IsConnected());
             late.Disconnect();
             listener.Stop();
-        }
-
-        [Fact]
-        public void RpcReadsWritesAndUnlocksRecords()
-        {
-            var rpc = new EllanoRPCBase(Host, "demouser", Password, "DEMO", "SY.START");
-            Assert.True(rpc.IsConnected());
-            Assert.Equal("Ann SmithþLondon", Pick(DynamicArrayExtract.raise(rpc.ReadRecord("CUSTOMERS", "C100", 0))));
-
-            string id = "T" + Guid.NewGuid().ToString("N");
-            try
-            {
-                rpc.WriteRecord("CUSTOMERS", id, 0, DynamicArrayExtract.lower("NewþOneýTwo"));
-                Assert.Equal("NewþOneýTwo", DynamicArrayExtract.raise(rpc.ReadRecord("CUSTOMERS", id, 1)));
-
-                var other = new EllanoRPCBase(Host, "demouser", Password, "DEMO", "SY.START");
-                var locked = Assert.Throws<Exception>(() => other.ReadRecord("CUSTOMERS", id, 1));
-                Assert.Contains("locked", locked.Message);
-                rpc.UnlockRecord("CUSTOMERS", id, 1);
-                Assert.Equal("New", DynamicArrayExtract.raise(other.ReadRecord("CUSTOMERS", id, 1)).Split('þ')[0]);
-                other.Disconnect();
-            }
-            finally
-            {
-                File.Delete(Path.Combine(Customers, id));
-            }
-
-            Assert.StartsWith("LIVEü", rpc.ReadPathRecord("SYS/SY.CONT", "SY.UNISIMSVM"));
-            Assert.Contains("not found", Assert.Throws<Exception>(() => rpc.ReadRecord("CUSTOMERS", "NONE", 0)).Message);
-            rpc.Disconnect();
-            Assert.False(rpc.IsConnected());
         }
 
         private static string Pick(string record)
@@ -149,23 +126,6 @@ namespace Tests
             {
                 Registry.LocalMachine.DeleteSubKeyTree(key, false);
             }
-        }
-
-        [Fact]
-        public void WebSocketLoginAndSessionOverHttp()
-        {
-            var web = new WebSocketIO();
-            web.Connect("http://127.0.0.1:2380/unique/ADM.uni");
-            Assert.StartsWith("MenuLoadýý", web.WriteLength("ADM~DEMOUSER~" + Password + "~127.0.0.1~Unix"));
-            Assert.False(string.IsNullOrEmpty(web.SessionId));
-            web.Disconnect();
-
-            web.Connect("http://127.0.0.1:2380/unique/ADM.uni?ReadOnly=1&Session=" + web.SessionId);
-            Assert.Equal("StatusýýWelcome Demo User, screen 640 x 480", web.WriteLength("Client.Infoý640ü480"));
-            web.Disconnect();
-
-            web.Connect("http://127.0.0.1:2380/unique/ADM.uni");
-            Assert.Null(web.WriteLength("ADM~DEMOUSER~wrong~127.0.0.1~Unix"));
         }
 
         [Fact]

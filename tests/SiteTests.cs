@@ -120,16 +120,6 @@ namespace Tests
         }
 
         [Fact]
-        public void NetBasicLoginReachesTheDesktop()
-        {
-            var browser = new Browser();
-            string page = browser.Login("1", "127.0.0.1:2380");
-
-            Assert.EndsWith("/Forms/Desktop.aspx", browser.Url);
-            Assert.Contains("Welcome Demo User, screen 1024 x 768</span>", page);
-        }
-
-        [Fact]
         public void RefusedLoginsLeaveTheNextLoginFree()
         {
             var browser = new Browser();

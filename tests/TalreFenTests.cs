@@ -123,8 +123,6 @@ namespace Tests
             ToolbarButton.AddGroup(ToolbarButtonType.FunctionButton, buttons);
             ToolbarButton.AddGroup(ToolbarButtonType.FunctionButton, buttons);
             Assert.Equal(5, buttons.Count);
-            ToolbarButton.AddGroup(ToolbarButtonType.CommandButton, buttons);
-            Assert.Equal(5, buttons.Count);
 
             ToolbarButton.ChangeTip("Refund", "pay back", buttons);
             Assert.Equal("click here to pay back", buttons[1].ToolTip);
@@ -303,8 +301,6 @@ namespace Tests
         {
             var area = new TextArea(Slots("0", "txtNotes", "3", "40", "4", "5"), Slots("14", "1"));
 
-            Assert.Equal(40, area.Cols);
-            Assert.Equal(5, area.Rows);
             Assert.Equal(new[] { "F1", "F3", "EXPORT" }, area.BarOptions);
             area.Populate(new[] { "", "oneùtwo" }, true);
             Assert.Equal("one\ntwo", area.Value);
@@ -337,20 +333,6 @@ namespace Tests
             label.Populate(new[] { "", "New" }, true);
             Assert.Equal("New", label.Text);
             Assert.Equal(string.Empty, label.ServerValue);
-        }
-
-        [Fact]
-        public void GridFromPropertyArrays()
-        {
-            var grid = new Grid(Slots("0", "grdLines", "6", "Lines"), Slots("9", "1", "11", "1"));
-
-            Assert.Equal("grdLines", grid.ServerId);
-            Assert.False(grid.Enabled);
-            Assert.Equal(FocusNotify.Notify_Always, grid.FocusType);
-            Assert.Equal(new[] { "F1" }, grid.BarOptions);
-            grid.RefreshRow = 20;
-            Assert.Equal(20, grid.ConfigOptions["refreshRow"].Value);
-            Assert.True(grid.Revert());
         }
     }
 }

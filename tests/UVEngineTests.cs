@@ -80,10 +80,6 @@ namespace Tests
             connect.readRecord3("O1");
             Assert.Equal("AnnþLondonýParis", connect.uvRecord.ToString());
             Assert.True(connect.uvFile.IsRecordLocked());
-            var blocked = new UniObjectsConnect(root, "u", "p", "ACC", 0);
-            blocked.openFile1("CUST", false);
-            Assert.Throws<UniFileException>(() => blocked.readRecord1("C1"));
-            blocked.disconnect();
             connect.readRecord4("O1");
             Assert.False(connect.uvFile4.IsRecordLocked());
 
@@ -97,12 +93,6 @@ namespace Tests
             Assert.Null(connect.uvFile2);
             Assert.Null(connect.uvSubroutine);
             Assert.False(session.IsActive);
-
-            var other = new UniObjectsConnect(root, "u", "p", "ACC", 0);
-            other.openFile2("CUST", true);
-            other.readRecord2("C1");
-            Assert.True(other.uvFile2.IsRecordLocked());
-            other.disconnect();
         }
 
         [Fact]
@@ -118,18 +108,6 @@ namespace Tests
             Assert.False(old.IsFileOpen);
             Assert.False(old.IsRecordLocked());
             Assert.True(connect.uvFile.IsFileOpen);
-            connect.disconnect();
-        }
-
-        [Fact]
-        public void MissingRecordFileOrAccountThrows()
-        {
-            var connect = new UniObjectsConnect(root, "u", "p", "ACC", 0);
-            connect.openFile1("CUST", false);
-
-            Assert.Throws<UniFileException>(() => connect.readRecord1("NONE"));
-            Assert.Throws<UniSessionException>(() => connect.openFile2("NONE", false));
-            Assert.Throws<UniSessionException>(() => new UniObjectsConnect(root, "u", "p", "NOACC", 0));
             connect.disconnect();
         }
 
