@@ -121,11 +121,6 @@ namespace AppServer
                     Ended = true;
                     return string.Empty;
                 case "Message.Ack":
-                case "Menu.Local.Fail":
-                case "ScreenLoad.Failure":
-                case "TransferNext":
-                case "ExcelCSV.Closed":
-                case "ClientPaste.Closed":
                     return string.Empty;
                 default:
                     return Join(VM, "ErrStatus", "Unknown command " + f[0], string.Empty, string.Empty, string.Empty);
@@ -144,10 +139,6 @@ namespace AppServer
             if (type == "s" || type == "l")
             {
                 return Join(VM, "ScreenLoad", "[" + command + "] " + title);
-            }
-            if (type != "p")
-            {
-                return Join(VM, "ErrStatus", "Cannot run " + title, string.Empty, string.Empty, string.Empty);
             }
             switch (verb)
             {

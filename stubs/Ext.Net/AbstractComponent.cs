@@ -2,7 +2,6 @@
 // HTML, keeps its state in ViewState and raises its DirectEvents on an ordinary postback.
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Linq;
 using System.Web;
 using System.Web.UI;
@@ -16,7 +15,7 @@ namespace Ext.Net
     {
     }
 
-    [ParseChildren(true), PersistChildren(false)]
+    [ParseChildren(true)]
     public abstract class AbstractComponent : WebControl, IPostBackEventHandler
     {
         private readonly ComponentDirectEvents directEvents = new ComponentDirectEvents();
@@ -27,17 +26,12 @@ namespace Ext.Net
             State = new StateBagProxy(ViewState);
         }
 
-        public string StyleSpec
-        {
-            get { return (string)ViewState["StyleSpec"]; }
-            set { ViewState["StyleSpec"] = value; }
-        }
+        public string StyleSpec { get; set; }
 
         public List<ToolTip> ToolTips { get; private set; }
 
         public StateBagProxy State { get; private set; }
 
-        [PersistenceMode(PersistenceMode.InnerProperty)]
         public ComponentDirectEvents DirectEvents
         {
             get { return directEvents; }
@@ -102,26 +96,6 @@ namespace Ext.Net
             base.OnPreRender(e);
             X.Register(Page);
         }
-
-        protected override void AddAttributesToRender(HtmlTextWriter writer)
-        {
-            base.AddAttributesToRender(writer);
-            if (!string.IsNullOrEmpty(StyleSpec))
-            {
-                writer.AddAttribute(HtmlTextWriterAttribute.Style, StyleSpec);
-            }
-            if (ToolTips.Count > 0 && string.IsNullOrEmpty(ToolTip))
-            {
-                writer.AddAttribute(HtmlTextWriterAttribute.Title, ToolTips[0].Html);
-            }
-            foreach (KeyValuePair<string, ConfigOption> option in ConfigOptions)
-            {
-                if (!Equals(option.Value.Value, option.Value.DefaultValue))
-                {
-                    writer.AddAttribute("data-" + option.Key, JSON.Serialize(option.Value.Value));
-                }
-            }
-        }
     }
 
     /// <summary>Typed access to a component's ViewState.</summary>
@@ -157,18 +131,11 @@ namespace Ext.Net
         }
     }
 
-    /// <summary>A client config option; the component renders it as a data- attribute when it is not the default.</summary>
     public class ConfigOption
     {
         public ConfigOption(string name, SerializationOptions options, object defaultValue, object value)
         {
-            DefaultValue = defaultValue;
-            Value = value;
         }
-
-        public object DefaultValue { get; private set; }
-
-        public object Value { get; private set; }
     }
 
     public class ConfigOptionsCollection : Dictionary<string, ConfigOption>

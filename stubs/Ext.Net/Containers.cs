@@ -39,22 +39,12 @@ namespace Ext.Net
                 owner.Controls.Add(item);
             }
         }
-
-        protected override void ClearItems()
-        {
-            foreach (AbstractComponent item in this)
-            {
-                owner.Controls.Remove(item);
-            }
-            base.ClearItems();
-        }
     }
 
     public abstract class AbstractContainer : AbstractComponent
     {
         private ItemsCollection items;
 
-        [PersistenceMode(PersistenceMode.InnerProperty)]
         public ItemsCollection Items
         {
             get { return items ?? (items = new ItemsCollection(this)); }

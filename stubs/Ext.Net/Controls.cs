@@ -40,7 +40,6 @@ namespace Ext.Net
             set { ViewState["CommandName"] = value; }
         }
 
-        [PersistenceMode(PersistenceMode.InnerProperty)]
         public ItemsCollection Menu
         {
             get { return menu ?? (menu = new ItemsCollection(this)); }
@@ -100,16 +99,6 @@ namespace Ext.Net
                 State.Set("Icon", value);
                 AddCls("icon-" + value);
             }
-        }
-
-        protected override HtmlTextWriterTag TagKey
-        {
-            get { return HtmlTextWriterTag.Span; }
-        }
-
-        protected override void RenderContents(HtmlTextWriter writer)
-        {
-            writer.WriteEncodedText(Text ?? string.Empty);
         }
     }
 
@@ -187,24 +176,6 @@ namespace Ext.Net
         {
             get { return State.Get("Rows", 2); }
             set { State.Set("Rows", value); }
-        }
-
-        protected override HtmlTextWriterTag TagKey
-        {
-            get { return HtmlTextWriterTag.Textarea; }
-        }
-
-        protected override void AddAttributesToRender(HtmlTextWriter writer)
-        {
-            writer.AddAttribute(HtmlTextWriterAttribute.Name, UniqueID);
-            writer.AddAttribute(HtmlTextWriterAttribute.Cols, Cols.ToString());
-            writer.AddAttribute(HtmlTextWriterAttribute.Rows, Rows.ToString());
-            RenderBaseAttributes(writer);
-        }
-
-        protected override void RenderContents(HtmlTextWriter writer)
-        {
-            writer.WriteEncodedText(Text);
         }
     }
 

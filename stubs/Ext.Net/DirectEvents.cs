@@ -3,23 +3,19 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
-using System.Web.UI;
 
 namespace Ext.Net
 {
-    [ParseChildren(true), PersistChildren(false)]
     public class ComponentDirectEvents
     {
         private readonly ComponentDirectEvent click = new ComponentDirectEvent();
 
-        [PersistenceMode(PersistenceMode.InnerProperty)]
         public ComponentDirectEvent Click
         {
             get { return click; }
         }
     }
 
-    [ParseChildren(true), PersistChildren(false)]
     public class ComponentDirectEvent
     {
         public delegate void DirectEventHandler(object sender, DirectEventArgs e);
@@ -34,7 +30,6 @@ namespace Ext.Net
 
         public EventMask EventMask { get; private set; }
 
-        [PersistenceMode(PersistenceMode.InnerProperty)]
         public ParameterCollection ExtraParams { get; private set; }
 
         public bool HasHandlers

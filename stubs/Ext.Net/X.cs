@@ -1,6 +1,5 @@
 // Stand-in for Ext.NET: X.AddScript and X.Msg queue scripts for the current request, and the page runs
 // them when it loads; a small client script gives the browser the calls they make.
-using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Web;

@@ -36,14 +36,14 @@ namespace IBMU2.UODOTNET
             string path = Path.Combine(filePath, id);
             if (!IsFileOpen || !File.Exists(path))
             {
-                throw new UniFileException("Record " + id + " not found");
+                throw new Exception("Record " + id + " not found");
             }
             lock (locks)
             {
                 UniFile owner;
                 if (locks.TryGetValue(path, out owner) && owner.session != session)
                 {
-                    throw new UniFileException("Record " + id + " is locked");
+                    throw new Exception("Record " + id + " is locked");
                 }
                 if (UniFileLockStrategy == 1)
                 {
@@ -106,13 +106,6 @@ namespace IBMU2.UODOTNET
             {
                 Close();
             }
-        }
-    }
-
-    public class UniFileException : Exception
-    {
-        public UniFileException(string message) : base(message)
-        {
         }
     }
 

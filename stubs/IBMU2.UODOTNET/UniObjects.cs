@@ -17,7 +17,7 @@ namespace IBMU2.UODOTNET
             string path = Path.Combine(host, account);
             if (!Directory.Exists(path))
             {
-                throw new UniSessionException("Account " + account + " does not exist on " + host);
+                throw new Exception("Account " + account + " does not exist on " + host);
             }
             return new UniSession(path);
         }
@@ -25,13 +25,6 @@ namespace IBMU2.UODOTNET
         public static void CloseSession(UniSession session)
         {
             session.IsActive = false;
-        }
-    }
-
-    public class UniSessionException : Exception
-    {
-        public UniSessionException(string message) : base(message)
-        {
         }
     }
 }

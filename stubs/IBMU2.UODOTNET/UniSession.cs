@@ -1,4 +1,5 @@
 // Stand-in for UniObjects for .NET: a session on one account folder.
+using System;
 using System.IO;
 
 namespace IBMU2.UODOTNET
@@ -20,7 +21,7 @@ namespace IBMU2.UODOTNET
             string path = Path.Combine(accountPath, fileName);
             if (!IsActive || !Directory.Exists(path))
             {
-                throw new UniSessionException("File " + fileName + " cannot be opened");
+                throw new Exception("File " + fileName + " cannot be opened");
             }
             return new UniFile(path, this);
         }

@@ -7,11 +7,6 @@ namespace ZALLAFEN.Core.Engine.Utilities
     {
         public static void WriteToEventLog(String message, EventLogEntryType type, String source, int eventId)
         {
-            if (!EventLog.SourceExists(source))
-            {
-                EventLog.CreateEventSource(source, "Application");
-            }
-
             EventLog.WriteEntry(source, message, type, eventId);
         }
     }

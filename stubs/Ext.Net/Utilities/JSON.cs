@@ -35,15 +35,6 @@ namespace Ext.Net.Utilities
                 }
                 return obj.Append('}').ToString();
             }
-            if (value is IEnumerable)
-            {
-                StringBuilder array = new StringBuilder("[");
-                foreach (object item in (IEnumerable)value)
-                {
-                    array.Append(array.Length > 1 ? "," : string.Empty).Append(Serialize(item));
-                }
-                return array.Append(']').ToString();
-            }
             return Convert.ToString(value, CultureInfo.InvariantCulture);
         }
 
