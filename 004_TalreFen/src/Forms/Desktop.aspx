@@ -5,7 +5,7 @@
     <meta charset="utf-8" />
     <title></title>
     <script type="text/javascript">
-        // Adds a tab with that title to tabPanel, showing the screen for the session.
+        // Adds a tab with that title to tabPanel, marked with the screen's id and the session.
         function loadTab(id, title, sessionId) {
             var tab = document.createElement('div');
             tab.className = 'x-tab';
