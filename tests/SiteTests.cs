@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -123,7 +124,7 @@ namespace Tests
         public void RefusedLoginsLeaveTheNextLoginFree()
         {
             var browser = new Browser();
-            var clock = System.Diagnostics.Stopwatch.StartNew();
+            var clock = Stopwatch.StartNew();
             for (int i = 0; i < 2; i++)
             {
                 browser.Login("0", "127.0.0.1", "wrong");
