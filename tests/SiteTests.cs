@@ -105,6 +105,7 @@ namespace Tests
         public void SocketLoginReachesTheDesktop()
         {
             var browser = new Browser();
+            long logged = new FileInfo("/tmp/talrefen-site/nginx-access.log").Length;
             string page = browser.Login("0", "127.0.0.1");
 
             Assert.EndsWith("/Forms/Desktop.aspx", browser.Url);
@@ -118,6 +119,16 @@ namespace Tests
             Assert.Single(Regex.Matches(page, "value=\"Monthly\""));
             Assert.Contains("value=\"Month Totals\" onclick", page);
             Assert.Contains("Screen Actions", page);
+            using (var log = new FileStream("/tmp/talrefen-site/nginx-access.log", FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            {
+                log.Seek(logged, SeekOrigin.Begin);
+                string requests = new StreamReader(log).ReadToEnd();
+                Assert.Contains("UniqueHandler.ashx?server=127.0.0.1", requests);
+                Assert.DoesNotContain("PASSWORD_PLACEHOLDER", requests);
+            }
+
+            // Another session id in the query leaves the desktop on its own session
+            Assert.Contains("Welcome Demo User, screen 1024 x 768</span>", browser.Open("Forms/Desktop.aspx?sessionId=other"));
         }
 
         [Fact]
@@ -135,6 +146,8 @@ namespace Tests
 
             Assert.EndsWith("/Forms/Desktop.aspx", browser.Url);
             Assert.Contains("window.setTitle('Unique - 127.0.0.1 - Demo Trading Ltd');", browser.Scripts);
+            browser.Login("0", "127.0.0.2");
+            Assert.Contains("Unknown Server - 127.0.0.2", browser.Scripts);
             Assert.True(clock.Elapsed.TotalSeconds < 8, "took " + clock.Elapsed);
         }
 
@@ -146,8 +159,11 @@ namespace Tests
 
             browser.Click("Customers");
             Assert.StartsWith("loadTab('[CUST.SCREEN]', 'Customers',", browser.Scripts);
+            browser.Click("Supplier&#39;s Ledger");
+            Assert.StartsWith("loadTab('[SUPP.SCREEN]', 'Supplier\\u0027s Ledger',", browser.Scripts);
             browser.Click("Month End");
-            Assert.Contains("Ext.Msg.updateProgress(100,\"Running Month End\");\nExt.Msg.hide();", browser.Scripts);
+            Assert.Contains("Ext.Msg.updateProgress(0.5,\"Running Month End\");", browser.Scripts);
+            Assert.Contains("Ext.Msg.updateProgress(1,\"Running Month End\");\nExt.Msg.hide();", browser.Scripts);
             Assert.Contains("\"msg\":\"Program MONTH.END finished\",\"fn\":sendAck", browser.Scripts);
             browser.Click("Broken Report");
             Assert.Contains("\"msg\":\"Report file is missing\"", browser.Scripts);
@@ -175,10 +191,16 @@ namespace Tests
         {
             var browser = new Browser();
             browser.Login("0", "127.0.0.1");
+            browser.Click("Customers");
+            string session = Regex.Match(browser.Scripts, "'([0-9a-f-]{36})'").Groups[1].Value;
 
             browser.Click("Log off");
             Assert.Equal("document.location = '/Default.aspx';", browser.Scripts);
             Assert.Contains("id=\"btnLogin\"", browser.Open("Default.aspx"));
+            using (var client = new WebClient())
+            {
+                Assert.Equal("Handler Error - Invalid Session Id - " + session, client.UploadString(Browser.Site + "UniqueHandler.ashx?ReadOnly=1&Session=" + session, "0000000005Login"));
+            }
         }
 
         [Fact]

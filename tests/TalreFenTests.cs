@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Web;
+using System.Web.Hosting;
 using Ext.Net;
 using TalreFen.Core.Classes;
 using TalreFen.Core.Components.Server;
@@ -126,6 +128,10 @@ namespace Tests
 
             ToolbarButton.ChangeTip("Refund", "pay back", buttons);
             Assert.Equal("click here to pay back", buttons[1].ToolTip);
+
+            Toolbar bar = ToolbarButton.BuildBar(new Toolbar(), buttons);
+            Assert.Equal(new[] { "screen", "drill", "other" }, bar.Items.Select(m => m.ID));
+            Assert.Equal("btn_Refund", ((ButtonGroup)bar.Items[2]).Items[0].ID);
         }
 
         [Fact]
@@ -145,6 +151,24 @@ namespace Tests
             ToolbarButton.UpdateToolbar(bar, new TextArea(Slots("0", "txtNotes", "3", "40", "4", "5"), Slots()));
             Assert.False(bar.Items.Find(m => m.ID == "grid").Enabled);
             Assert.True(bar.Items.Find(m => m.ID == "export").Enabled);
+        }
+
+        [Fact]
+        public void GridRowLockReachesTheClientAsAScriptBoolean()
+        {
+            // A request switches this process's configuration to System.Web's, which the server list test reads: another domain
+            AppDomain domain = AppDomain.CreateDomain("grid", null, AppDomain.CurrentDomain.SetupInformation);
+            domain.DoCallBack(LockGridRows);
+            Assert.Equal("grdLines.gridRowLock = true; grdLines.gridRowLock = false;", domain.GetData("scripts"));
+        }
+
+        private static void LockGridRows()
+        {
+            HttpContext.Current = new HttpContext(new SimpleWorkerRequest("/", Directory.GetCurrentDirectory(), "x.aspx", "", new StringWriter()));
+            var grid = new Grid(Slots("0", "grdLines"), Slots()) { ClientIDMode = System.Web.UI.ClientIDMode.Static };
+            grid.SetGridRowLock(true);
+            grid.SetGridRowLock(false);
+            AppDomain.CurrentDomain.SetData("scripts", string.Join(" ", (List<string>)HttpContext.Current.Items[typeof(X)]));
         }
 
         [Fact]
@@ -207,12 +231,12 @@ namespace Tests
         }
 
         [Theory]
-        [InlineData("upload_", "ExcelCSV.Closed")]
-        [InlineData("clipboard_", "ClientPaste.Closed")]
-        public void UploadSendsBlocksThenCloses(string prefix, string closing)
+        [InlineData("upload_", "ExcelCSV.Closed", "abc")]
+        [InlineData("clipboard_", "ClientPaste.Closed", "äbc")]
+        public void UploadSendsBlocksThenCloses(string prefix, string closing, string first)
         {
             string file = prefix + Guid.NewGuid().ToString("N") + ".txt";
-            File.WriteAllText(file, "abcdefg");
+            File.WriteAllText(file, first + "defg");
             try
             {
                 var container = new RecordingContainer();
@@ -223,7 +247,7 @@ namespace Tests
                     instruction.ShowMessage(new[] { "Transfer", "", "file" }, MessageType.TransferProgress);
                 }
 
-                Assert.Equal(new[] { "TransferNext=abc", "TransferNext=def", closing + "=g" }, container.Sent, StringComparer.Ordinal);
+                Assert.Equal(new[] { "TransferNext=" + first, "TransferNext=def", closing + "=g" }, container.Sent, StringComparer.Ordinal);
                 Assert.Equal(3, container.Calls.Count(c => c == "UpdateFileProgress"));
                 instruction.ShowMessage(new[] { "Display", "", "x", "50" }, MessageType.Progress);
                 Assert.Contains("StartProgress", container.Calls);
@@ -328,6 +352,7 @@ namespace Tests
             Assert.Equal("Name", label.Text);
             var iconLabel = new Label(Slots("5", "Name&info&"), Slots());
             Assert.Equal("lbl_Name", iconLabel.ID);
+            Assert.Equal("lbl_First_Name", new Label(Slots("5", "First Name&&"), Slots()).ID);
             Assert.Null(iconLabel.Text);
             Assert.Equal(Icon.Information, iconLabel.Icon);
             label.Populate(new[] { "", "New" }, true);

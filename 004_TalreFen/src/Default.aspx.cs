@@ -62,15 +62,26 @@ namespace TalreFen
 			
 			string [] data;
 			
+			Functions.CheckServer(host);
 			if(type.Equals("0"))
 			{
 				connectUrl = Page.Request.Url.Scheme + "://" + Page.Request.Url.Authority + Page.ResolveUrl("~/UniqueHandler.ashx");
-				data = Functions.Communicate("Login", connectUrl + "?server=" + HttpUtility.UrlEncode(host) + "&user=" + HttpUtility.UrlEncode(user) + "&password=" + HttpUtility.UrlEncode(password));
+				// The password stays in this application: the handler reads it from the application state
+				string login = Guid.NewGuid().ToString();
+				Application[login] = password;
+				try
+				{
+					data = Functions.Communicate("Login", connectUrl + "?server=" + HttpUtility.UrlEncode(host) + "&user=" + HttpUtility.UrlEncode(user) + "&login=" + login);
+				}
+				finally
+				{
+					Application.Remove(login);
+				}
 			}
 			else
 			{
 				connectUrl = "http://" + host + "/unique/ADM.uni";
-				string loginString = "ADM~" + user + "~" + password + "~" + Request.UserHostAddress + "~" + Request.Browser.Platform + Desktop.GetClientInfo(this);
+				string loginString = "ADM~" + user + "~" + password + "~" + Request.UserHostAddress + "~" + Request.Browser.Platform + "~" + Desktop.GetClientInfo(this);
 				data = Functions.Communicate(loginString, connectUrl);
 			}
 			

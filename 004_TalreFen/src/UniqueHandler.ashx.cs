@@ -9,6 +9,7 @@ using System.Threading;
 using System.Text;
 using ZALLAFEN.Core.Engine.Utilities;
 using Ellano.Core.Engine;
+using TalreFen.Core.Classes;
 
 namespace TalreFen
 {
@@ -18,18 +19,23 @@ namespace TalreFen
 
         public void Dispose()
         {
-            foreach (KeyValuePair<string, CombinedSocketIO> kvp in sockets)
+            lock (sockets)
             {
-                CombinedSocketIO socket = kvp.Value;
-                if (socket.IsConnected()) socket.Disconnect();
+                foreach (KeyValuePair<string, CombinedSocketIO> kvp in sockets)
+                {
+                    CombinedSocketIO socket = kvp.Value;
+                    if (socket.IsConnected()) socket.Disconnect();
+                }
             }
         }
 
         public string GetSession(HttpContext context)
         {
             String server = Convert.ToString(context.Request.QueryString["server"]);
+            Functions.CheckServer(server);
             CombinedSocketIO socket = null;
             String connectionVal = null;
+            Exception error = null;
             
             int attempt = 0;
             while(attempt <= 5)
@@ -47,21 +53,26 @@ namespace TalreFen
 					
 					if(connectionVal != null && !connectionVal.Equals("reconnect"))
 					{
-						if(!connectionVal.Equals("break"))
-							sockets.Add(connectionVal, socket);
+						if(!connectionVal.Equals("break") && !connectionVal.StartsWith("Login Error"))
+							lock (sockets) sockets.Add(connectionVal, socket);
 						break;
 					}
 					else
 						socket.Port = 0;
         		}
-        		catch(Exception ex) { string hit = ex.Message; }
+        		catch(Exception ex)
+        		{
+        			error = ex;
+        			if(socket != null)
+        				socket.Disconnect();
+        		}
             }
 
 			if(connectionVal != null && (connectionVal.Equals("reconnect") || connectionVal.Equals("break")  || connectionVal.StartsWith("Login Error")) || connectionVal == null)
 			{
 				if(socket != null)
 					socket.Disconnect();
-				throw new Exception("Unable to Establish UniRPC Connection\n" + connectionVal);
+				throw new Exception("Unable to Establish UniRPC Connection\n" + connectionVal, error);
 			}
 
 			return connectionVal;
@@ -70,8 +81,9 @@ namespace TalreFen
         private string SendLogin(HttpContext context, CombinedSocketIO socket)
 		{
 			socket.SetTimeOut(20000);
-			string username = Convert.ToString(context.Request.QueryString["user"]);
-            string password = Convert.ToString(context.Request.QueryString["password"]);
+			string username = context.Request.QueryString["user"] ?? string.Empty;
+            // The login page leaves the password in the application state under the key it names
+            string password = Convert.ToString(context.Application[context.Request.QueryString["login"] ?? string.Empty]);
             string loginString = context.Request.UserHostAddress + "\x7E" + username.ToUpper() + "\x7E" + password + "\x7E" + Assembly.GetExecutingAssembly().GetName().Version.ToString();
 
 			String result = socket.WriteLength(loginString);
@@ -96,7 +108,7 @@ namespace TalreFen
                 	if (ex.Message.Equals("reconnect"))
                 		throw;
                 	else
-                		return ex.Message;
+                		return "Login Error - " + ex.Message;
                 }
 
                 return Guid.NewGuid().ToString();
@@ -132,10 +144,12 @@ namespace TalreFen
                     session = context.Request.QueryString["Session"];
                 }
 
-                if (!sockets.ContainsKey(session))
-	               	throw new Exception("Invalid Session Id - " + session);
-
-                CombinedSocketIO socket = sockets[session];
+                CombinedSocketIO socket;
+                lock (sockets)
+                {
+                    if (!sockets.TryGetValue(session, out socket))
+                        throw new Exception("Invalid Session Id - " + session);
+                }
 
                 string result = String.Empty;
 
@@ -147,6 +161,13 @@ namespace TalreFen
                 {
                     socket.Write(body);
                     result = socket.ReadLength();
+                }
+
+                // The Disconnect command ends the session, and a failed read a dead one: its socket is closed and dropped
+                if (result == null || body.Equals("0000000010Disconnect"))
+                {
+                    lock (sockets) sockets.Remove(session);
+                    socket.Disconnect();
                 }
 				
 				Stream stream = context.Response.OutputStream;

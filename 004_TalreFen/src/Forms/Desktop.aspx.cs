@@ -125,7 +125,7 @@ namespace TalreFen.Forms
             }
             else if (data[0].Equals("SessHdg"))
             {
-                X.AddScript("window.setTitle('" + Default.GetProductName() + " - " + Convert.ToString(Session["ServerName"]) + " - " + data[2] + "');");
+                X.AddScript("window.setTitle('" + HttpUtility.JavaScriptStringEncode(Default.GetProductName() + " - " + Convert.ToString(Session["ServerName"]) + " - " + data[2]) + "');");
             }
         }
 
@@ -146,10 +146,10 @@ namespace TalreFen.Forms
                 if (loc > 0)
                 {
                     controlName = load[(int)ScreenLoad.Title].Substring(0, loc + 1);
-                    title = load[(int)ScreenLoad.Title].Substring(loc + 2);
+                    title = load[(int)ScreenLoad.Title].Substring(Math.Min(loc + 2, load[(int)ScreenLoad.Title].Length));
                 }
                 
-                X.AddScript("loadTab('" + controlName + "', '" + title + "','" +  Page.Session["baseSessionId"]  + "');");
+                X.AddScript("loadTab('" + HttpUtility.JavaScriptStringEncode(controlName) + "', '" + HttpUtility.JavaScriptStringEncode(title) + "','" + HttpUtility.JavaScriptStringEncode(Convert.ToString(Page.Session["baseSessionId"])) + "');");
             }
             catch (Exception e)
             {

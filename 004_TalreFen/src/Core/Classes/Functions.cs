@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Web;
+using System.Web.Configuration;
 using System.Web.UI;
 using System.Drawing;
 
@@ -180,7 +182,8 @@ namespace TalreFen.Core.Classes
         {
             string sessionId = null;
 
-            if (page.Request.QueryString["sessionId"] != null)
+            // A session id from the query is taken only when it is the one this user's session holds
+            if (page.Request.QueryString["sessionId"] != null && page.Request.QueryString["sessionId"].Equals(Convert.ToString(page.Session["baseSessionId"])))
             {
                 sessionId = Convert.ToString(page.Request.QueryString["sessionId"]);
             }
@@ -190,7 +193,18 @@ namespace TalreFen.Core.Classes
             }
 
             return Communicate(data, Convert.ToString(page.Session["ConnectURL"])
-                + "?ReadOnly=1" + "&Session=" + sessionId)[0];
+                + "?ReadOnly=1" + "&Session=" + HttpUtility.UrlEncode(sessionId))[0];
+        }
+
+        /// <summary>
+        /// Throws unless the host is one of the servers that the appSettings key "Servers" lists (separated by ';')
+        /// </summary>
+        public static void CheckServer(string host)
+        {
+            if (!(WebConfigurationManager.AppSettings["Servers"] ?? string.Empty).Split(';').Contains(host))
+            {
+                throw new Exception("Unknown Server - " + host);
+            }
         }
 
         public static string[] Communicate(string data, string connectUrl)

@@ -261,7 +261,8 @@ namespace TalreFen.Core.Classes {
 					// first update.
 					Container.StartProgress(data);
 				}
-				Ext.Net.X.Msg.UpdateProgress(progress, data[2]);
+				// The bar takes a fraction from 0 to 1
+				Ext.Net.X.Msg.UpdateProgress(progress / 100f, data[2]);
 				// Reaching 100 closes the dialog and clears InProgress so the next Display opens a
 				// fresh one.
 				if (progress == 100) {
@@ -302,18 +303,18 @@ namespace TalreFen.Core.Classes {
 				// call.
 				var bytes = new char[ServerBlockSize];
 				if (UploadBytes > 0) {
-					// Seeks by UploadBytes, a count of characters read; this lines up with the
-					// byte position only when each character is one byte.
+					// Seeks by UploadBytes, the count of bytes that the characters read so far take.
 					reader.BaseStream.Seek(UploadBytes, SeekOrigin.Begin);
 					reader.DiscardBufferedData();
 				}
 				var readBytes = reader.Read(bytes, 0, ServerBlockSize);
 				var bytesLen = (new FileInfo(UploadFileName)).Length;
+				var readLen = reader.CurrentEncoding.GetByteCount(bytes, 0, readBytes);
 
 				// The last block, or a failed read, finishes the upload and is sent along with the
 				// close command.
-				if (readBytes + UploadBytes >= bytesLen || readBytes <= 0) {
-					Ext.Net.X.Msg.UpdateProgress(100, "Upload Complete.");
+				if (readLen + UploadBytes >= bytesLen || readBytes <= 0) {
+					Ext.Net.X.Msg.UpdateProgress(1, "Upload Complete.");
 					string type = null;
 					// The upload's file name decides whether the close command goes to ClientPaste
 					// or ExcelCSV.
@@ -326,9 +327,9 @@ namespace TalreFen.Core.Classes {
 					InProgress = false;
 					Ext.Net.X.Msg.Hide();
 				} else {
-					UploadBytes += readBytes;
+					UploadBytes += readLen;
 					var useBytes = (float)((float)UploadBytes / (float)bytesLen) * 100;
-					Ext.Net.X.Msg.UpdateProgress(useBytes, "Uploading File: " + Math.Round(useBytes) + "% complete.");
+					Ext.Net.X.Msg.UpdateProgress(useBytes / 100, "Uploading File: " + Math.Round(useBytes) + "% complete.");
 
 					// Only the characters read are sent, even when the read was short.
 					Container.Communicate("TransferNext", new String(bytes, 0, readBytes));

@@ -18,6 +18,7 @@ namespace TalreFen.Core.Classes
         /// The available Toolbar Buttons
         /// </summary>
         private static List<ToolbarButton> ToolButtons;
+        private static readonly object ToolButtonsLock = new object();
 
         /// <summary>
         /// The key to this button on the toolbar
@@ -89,39 +90,41 @@ namespace TalreFen.Core.Classes
         public static List<ToolbarButton> GetToolBarButtons()
         {
             // The catalogue is built once and then shared by every caller for the life of the
-            // application domain. The null check has no lock, so two first requests at the same
-            // moment can each build a list.
-            if (ToolButtons == null)
+            // application domain; the lock lets only the first request build it.
+            lock (ToolButtonsLock)
             {
-                ToolButtons = new List<ToolbarButton>();
-                ToolButtons.Add(new ToolbarButton(){ Key = "Ins Row", Group = ToolbarButtonType.GridButton, Icon = Ext.Net.Icon.TableRowInsert, Id = "btn_InsRow", Command = "Grid.InsertRows.Request", ToolTip = "click here to insert Rows into the Grid"});
-                ToolButtons.Add(new ToolbarButton(){ Key = "Del Row", Group = ToolbarButtonType.GridButton, Icon = Ext.Net.Icon.TableRowDelete, Id = "btn_DelRow", Command = "Grid.DeleteRows.Request", ToolTip = "click here to delete Rows from the Grid"});
-                ToolButtons.Add(new ToolbarButton(){ Key = "Spreadsheet", Group = ToolbarButtonType.GridButton, Icon = Icon.PageExcel, Id="btn_Excel", Command="export", ToolTip="click here to Export Grid Contents to Spreadsheet"});
-                ToolButtons.Add(new ToolbarButton(){ Key = "Client Print Table", Group=ToolbarButtonType.GridButton, Icon = Icon.Printer, Id="btn_PrintGrid", Command="Client Print Table", ToolTip="click here to Print Grid Contents"});
-                ToolButtons.Add(new ToolbarButton(){ Key = "Range Entry", Group=ToolbarButtonType.GridButton, Icon = Icon.PageGo, Id="btn_Range", Command="Range Entry", ToolTip="click here to Enter a specified range"});
-                ToolButtons.Add(new ToolbarButton(){ Key = "Switch Rows", Group=ToolbarButtonType.GridButton, Icon = Icon.TableRelationship, Id="btn_Switch", Command="Switch Rows", ToolTip="click here to Switch Rows in Grid"});                
-                ToolButtons.Add(new ToolbarButton(){ Key = "Server Print", Group=ToolbarButtonType.PrintButton, Icon = Icon.Report, Id="btn_SPrint", Command="Server Print", ToolTip="click here to print via the Server"});
-                ToolButtons.Add(new ToolbarButton(){ Key = "Client Print Form", Group=ToolbarButtonType.PrintButton, Icon = Icon.Report, Id="btn_Print", Command="Print Form", ToolTip="click here to print the Screen"});
-                ToolButtons.Add(new ToolbarButton(){ Key = "Refresh to End", Group = ToolbarButtonType.GridButton, Icon = Icon.TableRefresh, Id = "btn_RTE", Command = "Refresh to end", ToolTip = "click here to Refresh the Grid to the End"});
-                // This entry has no Id, so the Ext.Net button built from it receives an empty ID.
-                ToolButtons.Add(new ToolbarButton(){ Key = "File", Group=ToolbarButtonType.CommandButton, Icon = Icon.Save, Command = "ScreenFile", ToolTip = "click here to Save Changes"});
-                ToolButtons.Add(new ToolbarButton(){ Key = "Cancel", Group=ToolbarButtonType.CommandButton, Icon = Icon.Cancel, Id="btn_Close", Command = "ScreenExit", ToolTip = "click here to close"});
-                ToolButtons.Add(new ToolbarButton(){ Key = "Lookfor", Group = ToolbarButtonType.GridButton, Icon = Icon.ZoomHalf, Id = "btn_Lookfor", Command = "Lookfor", ToolTip = "click here to Search the Active Grid"});
-                ToolButtons.Add(new ToolbarButton(){ Key = "Clear Selection", Group = ToolbarButtonType.GridButton, Icon = Icon.TableDelete, Id = "btn_ClearGrid", Command = "Clear Selection", ToolTip = "click here to Clear the Current Grid Selection"});
-                ToolButtons.Add(new ToolbarButton(){ Key = "Select All", Group = ToolbarButtonType.GridButton, Icon = Icon.TableAdd, Id = "btn_SelectGrid", Command = "Select All", ToolTip = "click here to Select all Rows in the Current Grid"});
-                ToolButtons.Add(new ToolbarButton(){ Key = "Program Edit", Group = ToolbarButtonType.SpecialButton, Icon = Icon.TableEdit, Id = "btn_PE", Command = "Program Edit", ToolTip = "click here to Launch Program Editor"});
-                ToolButtons.Add(new ToolbarButton(){ Key = "Debug", Group = ToolbarButtonType.SpecialButton, Icon = Icon.Bug, Id = "btn_Debug", Command = "Debug", ToolTip = "click here to Launch Debugger"});
-                ToolButtons.Add(new ToolbarButton(){ Key = "Debug Toggle", Group = ToolbarButtonType.SpecialButton, Icon = Icon.BugSolid, Id = "btn_DebugToggle", Command = "Debug Toggle", ToolTip = "click here to Toggle the Debug Mode"});
-                ToolButtons.Add(new ToolbarButton(){ Key = "Reset", Group = ToolbarButtonType.CommandButton, Icon = Icon.Reload, Id = "btn_Reset", Command = "Reset", ToolTip = "click here to Reset the Screen"});
-                ToolButtons.Add(new ToolbarButton(){ Key = "Capture History", Group = ToolbarButtonType.CommandButton, Icon = Icon.TableRelationship, Id = "btn_CaptHist", Command = "Capt Hist", ToolTip = "click here to Capture History"});
-                ToolButtons.Add(new ToolbarButton(){ Key = "Grid Paste", Group = ToolbarButtonType.GridButton, Icon = Icon.TableMultiple, Id = "btn_GridPaste", Command = "Grid Paste", ToolTip = "click here to Grid Paste"});
-                ToolButtons.Add(new ToolbarButton() { Key = "ExportDoc", Group = ToolbarButtonType.ExportButton, Icon = Icon.PageWord, Id = "btn_ExportDoc", Command = "exportDoc", ToolTip = "click here to Export Contents to Document" });
-                ToolButtons.Add(new ToolbarButton() { Key = "F2", Group = ToolbarButtonType.FunctionButton, Icon = Icon.ArrowInout, Id = "btn_F2", Command = "Select/Drill", ToolTip = "click here to Select/Drill" });
-                ToolButtons.Add(new ToolbarButton() { Key = "F3", Group = ToolbarButtonType.FunctionButton, Icon = Icon.ArrowDown, Id = "btn_F3", Command = "Sub Enter", ToolTip = "click here to Sub Enter" });
-                ToolButtons.Add(new ToolbarButton() { Key = "F4", Group = ToolbarButtonType.FunctionButton, Icon = Icon.ArrowUp, Id = "btn_F4", Command = "Sub Screen", ToolTip = "click here to Sub Screen" });
+                if (ToolButtons == null)
+                {
+                    ToolButtons = new List<ToolbarButton>();
+                    ToolButtons.Add(new ToolbarButton(){ Key = "Ins Row", Group = ToolbarButtonType.GridButton, Icon = Ext.Net.Icon.TableRowInsert, Id = "btn_InsRow", Command = "Grid.InsertRows.Request", ToolTip = "click here to insert Rows into the Grid"});
+                    ToolButtons.Add(new ToolbarButton(){ Key = "Del Row", Group = ToolbarButtonType.GridButton, Icon = Ext.Net.Icon.TableRowDelete, Id = "btn_DelRow", Command = "Grid.DeleteRows.Request", ToolTip = "click here to delete Rows from the Grid"});
+                    ToolButtons.Add(new ToolbarButton(){ Key = "Spreadsheet", Group = ToolbarButtonType.GridButton, Icon = Icon.PageExcel, Id="btn_Excel", Command="export", ToolTip="click here to Export Grid Contents to Spreadsheet"});
+                    ToolButtons.Add(new ToolbarButton(){ Key = "Client Print Table", Group=ToolbarButtonType.GridButton, Icon = Icon.Printer, Id="btn_PrintGrid", Command="Client Print Table", ToolTip="click here to Print Grid Contents"});
+                    ToolButtons.Add(new ToolbarButton(){ Key = "Range Entry", Group=ToolbarButtonType.GridButton, Icon = Icon.PageGo, Id="btn_Range", Command="Range Entry", ToolTip="click here to Enter a specified range"});
+                    ToolButtons.Add(new ToolbarButton(){ Key = "Switch Rows", Group=ToolbarButtonType.GridButton, Icon = Icon.TableRelationship, Id="btn_Switch", Command="Switch Rows", ToolTip="click here to Switch Rows in Grid"});                
+                    ToolButtons.Add(new ToolbarButton(){ Key = "Server Print", Group=ToolbarButtonType.PrintButton, Icon = Icon.Report, Id="btn_SPrint", Command="Server Print", ToolTip="click here to print via the Server"});
+                    ToolButtons.Add(new ToolbarButton(){ Key = "Client Print Form", Group=ToolbarButtonType.PrintButton, Icon = Icon.Report, Id="btn_Print", Command="Print Form", ToolTip="click here to print the Screen"});
+                    ToolButtons.Add(new ToolbarButton(){ Key = "Refresh to End", Group = ToolbarButtonType.GridButton, Icon = Icon.TableRefresh, Id = "btn_RTE", Command = "Refresh to end", ToolTip = "click here to Refresh the Grid to the End"});
+                    // This entry has no Id, so the Ext.Net button built from it receives an empty ID.
+                    ToolButtons.Add(new ToolbarButton(){ Key = "File", Group=ToolbarButtonType.CommandButton, Icon = Icon.Save, Command = "ScreenFile", ToolTip = "click here to Save Changes"});
+                    ToolButtons.Add(new ToolbarButton(){ Key = "Cancel", Group=ToolbarButtonType.CommandButton, Icon = Icon.Cancel, Id="btn_Close", Command = "ScreenExit", ToolTip = "click here to close"});
+                    ToolButtons.Add(new ToolbarButton(){ Key = "Lookfor", Group = ToolbarButtonType.GridButton, Icon = Icon.ZoomHalf, Id = "btn_Lookfor", Command = "Lookfor", ToolTip = "click here to Search the Active Grid"});
+                    ToolButtons.Add(new ToolbarButton(){ Key = "Clear Selection", Group = ToolbarButtonType.GridButton, Icon = Icon.TableDelete, Id = "btn_ClearGrid", Command = "Clear Selection", ToolTip = "click here to Clear the Current Grid Selection"});
+                    ToolButtons.Add(new ToolbarButton(){ Key = "Select All", Group = ToolbarButtonType.GridButton, Icon = Icon.TableAdd, Id = "btn_SelectGrid", Command = "Select All", ToolTip = "click here to Select all Rows in the Current Grid"});
+                    ToolButtons.Add(new ToolbarButton(){ Key = "Program Edit", Group = ToolbarButtonType.SpecialButton, Icon = Icon.TableEdit, Id = "btn_PE", Command = "Program Edit", ToolTip = "click here to Launch Program Editor"});
+                    ToolButtons.Add(new ToolbarButton(){ Key = "Debug", Group = ToolbarButtonType.SpecialButton, Icon = Icon.Bug, Id = "btn_Debug", Command = "Debug", ToolTip = "click here to Launch Debugger"});
+                    ToolButtons.Add(new ToolbarButton(){ Key = "Debug Toggle", Group = ToolbarButtonType.SpecialButton, Icon = Icon.BugSolid, Id = "btn_DebugToggle", Command = "Debug Toggle", ToolTip = "click here to Toggle the Debug Mode"});
+                    ToolButtons.Add(new ToolbarButton(){ Key = "Reset", Group = ToolbarButtonType.CommandButton, Icon = Icon.Reload, Id = "btn_Reset", Command = "Reset", ToolTip = "click here to Reset the Screen"});
+                    ToolButtons.Add(new ToolbarButton(){ Key = "Capture History", Group = ToolbarButtonType.CommandButton, Icon = Icon.TableRelationship, Id = "btn_CaptHist", Command = "Capt Hist", ToolTip = "click here to Capture History"});
+                    ToolButtons.Add(new ToolbarButton(){ Key = "Grid Paste", Group = ToolbarButtonType.GridButton, Icon = Icon.TableMultiple, Id = "btn_GridPaste", Command = "Grid Paste", ToolTip = "click here to Grid Paste"});
+                    ToolButtons.Add(new ToolbarButton() { Key = "ExportDoc", Group = ToolbarButtonType.ExportButton, Icon = Icon.PageWord, Id = "btn_ExportDoc", Command = "exportDoc", ToolTip = "click here to Export Contents to Document" });
+                    ToolButtons.Add(new ToolbarButton() { Key = "F2", Group = ToolbarButtonType.FunctionButton, Icon = Icon.ArrowInout, Id = "btn_F2", Command = "Select/Drill", ToolTip = "click here to Select/Drill" });
+                    ToolButtons.Add(new ToolbarButton() { Key = "F3", Group = ToolbarButtonType.FunctionButton, Icon = Icon.ArrowDown, Id = "btn_F3", Command = "Sub Enter", ToolTip = "click here to Sub Enter" });
+                    ToolButtons.Add(new ToolbarButton() { Key = "F4", Group = ToolbarButtonType.FunctionButton, Icon = Icon.ArrowUp, Id = "btn_F4", Command = "Sub Screen", ToolTip = "click here to Sub Screen" });
                
+                }
+                return ToolButtons;
             }
-            return ToolButtons;
          }
 
         /// <summary>
@@ -142,9 +145,9 @@ namespace TalreFen.Core.Classes
                 ToolbarButton foundCurrentButton = buttons.Find(m => m.Key == foundButton.Key);
                 if(foundCurrentButton == null) 
                 { 
-                   // The shared catalogue instance is added, not a copy, so a later ChangeTip on
-                   // this list also changes the tooltip seen by every other caller.
-                   buttons.Add(foundButton);
+                   // A copy of the catalogue button is added, so a later ChangeTip on this list
+                   // changes this list alone.
+                   buttons.Add((ToolbarButton)foundButton.MemberwiseClone());
                    return;
                 }
             }
@@ -173,7 +176,7 @@ namespace TalreFen.Core.Classes
             List<ToolbarButton> foundButtons = toolbarButtons.FindAll(m => m.Group == type);
 
             foreach(ToolbarButton foundButton in foundButtons) { 
-                buttons.Add(foundButton);
+                buttons.Add((ToolbarButton)foundButton.MemberwiseClone());
             }
         }
 
@@ -197,18 +200,19 @@ namespace TalreFen.Core.Classes
         /// Build the Actual Toolbar from the List of ToolBarButtons for the current session
         /// </summary>
         /// <param name="returnBar">The Shell Toolbar that will be returned</param>
+        /// <param name="buttons">The buttons in use, assembled with AddButton and AddGroup; the whole catalogue when null</param>
         /// <returns>A Finished Toolbar with all buttons</returns>
-        public static Toolbar BuildBar(Toolbar returnBar)
+        public static Toolbar BuildBar(Toolbar returnBar, List<ToolbarButton> buttons = null)
         {
-            // The toolbar is built from the whole catalogue, not from a list assembled with
-            // AddButton or AddGroup; the group order here is the order shown on screen.
-            List<ToolbarButton> toolButtons = GetToolBarButtons();
+            // The group order here is the order shown on screen.
+            List<ToolbarButton> toolButtons = buttons ?? GetToolBarButtons();
             AddToolbarGroup(returnBar, toolButtons, ToolbarButtonType.CommandButton, "Screen Actions", "screen");
             AddToolbarGroup(returnBar, toolButtons, ToolbarButtonType.FunctionButton, "Drill Actions", "drill");
             AddToolbarGroup(returnBar, toolButtons, ToolbarButtonType.GridButton, "Grid Actions", "grid");
             AddToolbarGroup(returnBar, toolButtons, ToolbarButtonType.ExportButton, "Export Actions", "export");
             AddToolbarGroup(returnBar, toolButtons, ToolbarButtonType.SpecialButton, "Special Functions", "special");
             AddToolbarGroup(returnBar, toolButtons, ToolbarButtonType.PrintButton, "Printing", "print");
+            AddToolbarGroup(returnBar, toolButtons, ToolbarButtonType.OtherButton, "Other Actions", "other");
             return returnBar;
         }
 

@@ -199,6 +199,9 @@ namespace TalreFen.Core.Components.Server {
 		public void UpdateItems(string selectedValue, string[] items, int maxCount) {
 			Items.Clear();
 			foreach (string item in items) {
+				// A maximum count (-1 when none is set) stops the list there
+				if (maxCount >= 0 && Items.Count >= maxCount)
+					break;
 				// An item "text" followed by the 'ö' marker and then a value gives separate
 				// display text and value; without the marker both are the whole item.
 				var attrib = item.IndexOf('\u00f6');

@@ -216,7 +216,7 @@ namespace TalreFen.Core.Components.Server {
 		public void SetGridRowLock(bool value) {
 			this.GridRowLock = value;
 			var js = "{0}.gridRowLock = {1};";
-			AddScript(js, ClientID, value.ToString());
+			AddScript(js, ClientID, value ? "true" : "false");
 		}
 
 		public void SetNextEditPoint(int column, int row) {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Text.RegularExpressions;
 
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
@@ -56,9 +57,10 @@ namespace TalreFen.Core.Components.Server
             }
             else
             {
-                // The caption text becomes part of the generated ID, so two labels with the same
-                // caption and no explicit ID get the same ID. An empty caption gives just "lbl_".
-                this.ID = "lbl_" + fieldValues[0];
+                // The caption text becomes part of the generated ID, each character that an ID can't hold
+                // turned into '_', so two labels with the same caption and no explicit ID get the same ID.
+                // An empty caption gives just "lbl_".
+                this.ID = "lbl_" + Regex.Replace(fieldValues[0], "\\W", "_");
             }
 
             // Get the Font Css
