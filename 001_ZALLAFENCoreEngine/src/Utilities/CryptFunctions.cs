@@ -73,7 +73,13 @@ namespace ZALLAFEN.Core.Engine.Utilities
 
                 byte[] PlainText = new byte[EncryptedData.Length];
 
-                int DecryptedCount = cryptoStream.Read(PlainText, 0, PlainText.Length);
+                // A read may return less than the whole text: read on until the stream ends
+                int DecryptedCount = 0;
+                int ReadCount;
+                while ((ReadCount = cryptoStream.Read(PlainText, DecryptedCount, PlainText.Length - DecryptedCount)) > 0)
+                {
+                    DecryptedCount += ReadCount;
+                }
 
                 memoryStream.Close();
                 cryptoStream.Close();

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Security.Cryptography;
 using System.Security.AccessControl;
+using System.Security.Principal;
 using Microsoft.Win32;
 using System.Threading;
 
@@ -98,7 +99,7 @@ namespace ZALLAFEN.Core.Engine.Utilities
             if (addPermissions)
             {
                 DirectorySecurity dirSecurity = System.IO.Directory.GetAccessControl(directory);
-                dirSecurity.AddAccessRule(new FileSystemAccessRule("\\Everyone", FileSystemRights.FullControl, AccessControlType.Allow));
+                dirSecurity.AddAccessRule(new FileSystemAccessRule(WindowsIdentity.GetCurrent().User, FileSystemRights.FullControl, AccessControlType.Allow));
                 System.IO.Directory.SetAccessControl(directory, dirSecurity);
             }
         }
@@ -148,11 +149,7 @@ namespace ZALLAFEN.Core.Engine.Utilities
 
                     while (true)
                     {
-                        try
-                        {
-                            len = src.Read(b, 0, b.Length);
-                        }
-                        catch { }
+                        len = src.Read(b, 0, b.Length);
 
                         if (len <= 0)
                             break;
@@ -165,6 +162,10 @@ namespace ZALLAFEN.Core.Engine.Utilities
 
                     dest.Close();
                     dest = null;
+                }
+                else
+                {
+                    throw new Exception("Unable to open " + sourceFile);
                 }
             }
             catch (Exception e)
@@ -193,7 +194,11 @@ namespace ZALLAFEN.Core.Engine.Utilities
                 System.IO.Directory.CreateDirectory(tempPath);
             }
 
-            return tempPath + "\\" + Path.GetFileName(System.IO.Path.GetTempFileName());
+            // Only the name is wanted: the empty file that GetTempFileName makes is removed
+            string tempFile = System.IO.Path.GetTempFileName();
+            System.IO.File.Delete(tempFile);
+
+            return tempPath + "\\" + Path.GetFileName(tempFile);
         }
 
         public static string GetCommonPath(string appendPath)

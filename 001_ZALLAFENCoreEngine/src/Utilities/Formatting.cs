@@ -243,6 +243,8 @@ namespace ZALLAFEN.Core.Engine.Utilities
 
                 if (result.Count <= 0)
                 {
+                    result.Dispose();
+                    searcher.Dispose();
 
                     if (logging)
                     {

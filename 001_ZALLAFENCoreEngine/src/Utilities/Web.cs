@@ -13,22 +13,27 @@ namespace ZALLAFEN.Core.Engine.Utilities
 	public class Web
 	{
 		private static Hashtable mimeExtensions = null;
+		private static readonly object mimeLock = new object();
         
         static public String GetMIMEType(String extension)
         {
             
-            if ( mimeExtensions == null )
-                {
-                mimeExtensions = new Hashtable();                
+            // The table is filled under a lock, so a second first caller never sees it half filled
+            lock ( mimeLock )
+            {
+                if ( mimeExtensions == null )
+                    {
+                    mimeExtensions = new Hashtable();                
                                                             
-                mimeExtensions.Add("pdf","application/pdf");
-                mimeExtensions.Add("doc","application/msword");
-                mimeExtensions.Add("xls","application/vnd.ms-excel");	
-                mimeExtensions.Add("jpg","image/jpeg");
-                mimeExtensions.Add("tiff","image/tiff");
-                mimeExtensions.Add("png","image/png");
+                    mimeExtensions.Add("pdf","application/pdf");
+                    mimeExtensions.Add("doc","application/msword");
+                    mimeExtensions.Add("xls","application/vnd.ms-excel");	
+                    mimeExtensions.Add("jpg","image/jpeg");
+                    mimeExtensions.Add("tiff","image/tiff");
+                    mimeExtensions.Add("png","image/png");
                 
-                }
+                    }
+            }
             extension = extension.Replace(".", String.Empty );                                                        
             
             if ( mimeExtensions.ContainsKey( extension ) )
