@@ -4,6 +4,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using Ellano.Core.Engine;
 using Microsoft.Win32;
@@ -81,6 +82,39 @@ namespace Tests
             Assert.True(late.IsConnected());
             late.Disconnect();
             listener.Stop();
+
+            // A length that comes in two pieces is put together; the local address is there before a connection
+            listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            Task.Run(() =>
+            {
+                using (TcpClient peer = listener.AcceptTcpClient())
+                {
+                    peer.GetStream().Read(new byte[15], 0, 15);
+                    peer.GetStream().Write(Encoding.ASCII.GetBytes("00000"), 0, 5);
+                    Thread.Sleep(200);
+                    peer.GetStream().Write(Encoding.ASCII.GetBytes("00003abc"), 0, 8);
+                }
+            });
+            var split = new CombinedSocketIO(Host, port);
+            Assert.NotNull(split.LocalAddress);
+            split.Connect();
+            Assert.Equal("abc", split.WriteLength("Login"));
+            listener.Stop();
+
+            // A connected socket opens a connection to another port
+            var first = new TcpListener(IPAddress.Loopback, 0);
+            var second = new TcpListener(IPAddress.Loopback, 0);
+            first.Start();
+            second.Start();
+            var moving = new Ellano.Core.Engine.Socket(Host, ((IPEndPoint)first.LocalEndpoint).Port);
+            moving.OpenConnection(Host, ((IPEndPoint)second.LocalEndpoint).Port);
+            moving.TcpNetWorkStream.WriteByte(66);
+            Assert.Equal(66, second.AcceptTcpClient().GetStream().ReadByte());
+            moving.CloseConnection();
+            first.Stop();
+            second.Stop();
         }
 
         private static string Pick(string record)

@@ -63,7 +63,7 @@ namespace Ellano.Core.Engine
         {
             get
             {
-                if (socket.IsConnected() == true)
+                if (IsConnected() == true)
                 {
                     return socket.GetClientIPAddress();
                 }
@@ -93,10 +93,7 @@ namespace Ellano.Core.Engine
             ControllerPort = port;
             socket = null;
 
-            if(port != 23)
-            {
-                SocketConn = true;
-            }
+            SocketConn = port != 23;
         }
 
         public void SetTimeOut(int timeout)
@@ -192,21 +189,21 @@ namespace Ellano.Core.Engine
 
                 string nbytesString = Read(10);
 
-                //sometimes it is asking to read data faster than it is being sent
+                //sometimes it is asking to read data faster than it is being sent, or the length comes in pieces
                 int i = 0;
-                while (nbytesString == null || nbytesString.Equals(string.Empty))
+                while (nbytesString == null || nbytesString.Length < 10)
                 {
                     i++;
                     if (i > 10)
                     {
                         break;
                     }
-                    nbytesString = Read(10);
+                    nbytesString += Read(10 - (nbytesString ?? string.Empty).Length);
                 }
 
-                if (nbytesString == null || nbytesString.Equals(string.Empty))
+                if (nbytesString == null || nbytesString.Length < 10)
                 {
-                    return nbytesString;
+                    return null;
                 }
 
                 long nbytes = Convert.ToInt64(nbytesString);
@@ -366,6 +363,10 @@ namespace Ellano.Core.Engine
                     }
                     catch (Exception e)
                     {
+                        if (socket != null)
+                        {
+                            socket.Disconnect();
+                        }
                         socket = null;
                         continue;
                     }

@@ -48,6 +48,7 @@ namespace Ellano.Core.Engine
             this.socket.DisconnectOccured += new EventHandler(socket_DisconnectOccured);
             int i = 0;
             string result = null;            
+            Exception error = null;
             while (i <= 5)
             {
                 i++;
@@ -68,13 +69,13 @@ namespace Ellano.Core.Engine
                 }
                 catch (Exception ex)
                 {
-                    string error = ex.Message.ToString();
+                    error = ex;
                 }
             }
             if ((result != null && (result.Equals("reconnect") || result.Equals("break"))) || (result == null || result.StartsWith("Login Error")))
             {
                 socket.Disconnect();
-                throw new Exception("Unable to Establish UniRPC Connection\n" + result);
+                throw new Exception("Unable to Establish UniRPC Connection\n" + result, error);
             }
 
             this.InvokeSubroutine(SubName, new List<string>());
@@ -138,7 +139,7 @@ namespace Ellano.Core.Engine
                     {
                         throw;
                     }
-                    return ex.Message;
+                    return "Login Error - " + ex.Message;
                 }
                  
 
@@ -193,7 +194,7 @@ namespace Ellano.Core.Engine
             RegistryKey rKey = null;
             try
             {
-                rKey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Ellano Solutions\\UniSIM\\EllanoRPCPorts\\", true);
+                rKey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Ellano Solutions\\UniSIM\\EllanoRPCPorts\\");
                 object value = rKey.GetValue(hostName);
                 
                 if (value == null)
@@ -240,6 +241,7 @@ namespace Ellano.Core.Engine
                 }
 
                 string replyData;
+                int resends = 0;
                 while (true)
                 {
                     try
@@ -255,7 +257,8 @@ namespace Ellano.Core.Engine
                     }
                     catch (Exception ex)
                     {
-                        if (ex.Message.Equals("Connect Failure"))
+                        // A request is sent again after a reconnect, at most ten times
+                        if (ex.Message.Equals("Connect Failure") && ++resends <= 10)
                         {
                             Console.WriteLine("Failed to Invoke - " + requestData);
                             this.ReEstablishConnection();
@@ -432,10 +435,10 @@ namespace Ellano.Core.Engine
                 {
                     serverList.Add(serverNames[i], DynamicArrayExtract.getValueFromArray(servers, new int[] { 3, i + 1 }));
 
+                    // A second name already in the list is set again rather than added twice
                     string serverName = DynamicArrayExtract.getValueFromArray(servers, new int[] { 2, i + 1 });
-                    serverList.Add(
-                        serverName,
-                        DynamicArrayExtract.getValueFromArray(servers, new int[] { 3, i + 1 }));
+                    serverList[serverName] =
+                        DynamicArrayExtract.getValueFromArray(servers, new int[] { 3, i + 1 });
                 }
             }
             finally

@@ -85,10 +85,13 @@ namespace Ellano.Core.Engine
         /// <param name="tcpPort"></param>
         public void OpenConnection(string Host, int tcpPort)
         {
-            // Reconnecting on a live client first closes it; after Close the underlying socket is
-            // disposed, so a later Connect on this same instance is not expected to succeed.
+            // Reconnecting on a live client first ends its connection but keeps its socket, so that
+            // Connect can reuse it on this same instance.
             if (Client.Connected)
-                this.CloseConnection();
+            {
+                Client.Disconnect(true);
+                Active = false;
+            }
 
             Connect(Host, tcpPort);
             // Host and port are stored only after Connect returns, so a failed connect leaves the

@@ -182,19 +182,19 @@ namespace Ellano.Core.Engine
 
                 int c = 0;
 
-                // Retries an empty or null header read up to 10 more times, 11 attempts in all,
-                // before giving up.
-                while (response == null || response.Equals(string.Empty))
+                // Retries a missing or short header read up to 10 more times, 11 attempts in all,
+                // before giving up; a header that comes in pieces is put together.
+                while (response == null || response.Length < 10)
                 {
                     c++;
                     if (c > 10)
                         break;
 
-                    response = this.Read(10);
+                    response += this.Read(10 - (response ?? string.Empty).Length);
                 }
 
-                if (response == null || response.Equals(string.Empty))
-                    return response;
+                if (response == null || response.Length < 10)
+                    return null;
 
                 // A header that is not a number throws here; unlike WriteLength, this method has
                 // no catch, so the exception reaches the caller.
