@@ -300,9 +300,9 @@ namespace ZALLAFEN.UV.Engine
 			RegistryKey uvKey = null;
 			try
 			{
-                // Opens the key for writing though only a read follows; a missing key makes uvKey
-                // null and GetValue throws, which ends in a null return.
-                uvKey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\ZALLAFEN\\UONetPorts\\", true);
+                // Opens the key for reading alone; a missing key makes uvKey null and GetValue
+                // throws, which ends in a null return.
+                uvKey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\ZALLAFEN\\UONetPorts\\");
 				Object objVal = uvKey.GetValue(hostName);
 				if (objVal == null) {
 					return null;
