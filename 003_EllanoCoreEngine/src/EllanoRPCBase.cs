@@ -194,7 +194,7 @@ namespace Ellano.Core.Engine
             RegistryKey rKey = null;
             try
             {
-                rKey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Ellano Solutions\\UniSIM\\EllanoRPCPorts\\");
+                rKey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Ellano Solutions\\UniSIM\\EllanoRPCPorts\\", true);
                 object value = rKey.GetValue(hostName);
                 
                 if (value == null)
