@@ -147,8 +147,10 @@ namespace TalreFen
                 CombinedSocketIO socket;
                 lock (sockets)
                 {
-                    if (!sockets.TryGetValue(session, out socket))
+                    if (!sockets.ContainsKey(session))
                         throw new Exception("Invalid Session Id - " + session);
+
+                    socket = sockets[session];
                 }
 
                 string result = String.Empty;
