@@ -18,9 +18,9 @@ namespace ZALLAFEN.UV.Engine
         /// <summary>
 		/// Method to extract a value from a dynamic array based on a function and contents.
 		/// </summary>
-		/// <param name="function">Sting function to execute</param>
-		/// <param name="dynArray">Contents of dynume</param>
-		/// <returns>Value extracted from dynume.</returns>
+		/// <param name="function">String function to execute</param>
+		/// <param name="dynArray">Contents of the dynamic array</param>
+		/// <returns>Value extracted from the dynamic array.</returns>
 		public string parseArrayForValue(String function, String dynArray)
 		{
 			string[] funcParse;
@@ -28,12 +28,11 @@ namespace ZALLAFEN.UV.Engine
 			string[] strPositions;
 			int[] intPositions;
 			int a;
-			String valueFromArray;
 
 			// Turning ")" into "(" makes a call like "X(2,1)" split into exactly three parts, with
 			// the positions in the middle one.
-			String bar = function.Replace(")", "(");
-			funcParse = bar.Split('(');
+			String bracketed = function.Replace(")", "(");
+			funcParse = bracketed.Split('(');
 		
 			// Any other shape returns the whole dynamic array unchanged.
 			if (funcParse.Length != 3)
@@ -57,8 +56,7 @@ namespace ZALLAFEN.UV.Engine
 					}
 					catch
 					{
-						valueFromArray = "";
-						return valueFromArray;
+						return "";
 					}
 				}
 				return getValueFromArray(dynArray, intPositions);
@@ -161,9 +159,7 @@ namespace ZALLAFEN.UV.Engine
 		/// <returns>The retrieved value.</returns>
 		public static String getValueFromArray(String record, int[] pos)
 		{
-			String myString = record;
-
-			String[] currentValue = myString.Split(am);
+			String[] currentValue = record.Split(am);
 
 			// Positions are 1-based; a position past the end or below 1 gives an empty string
 			// instead of throwing.
@@ -177,13 +173,13 @@ namespace ZALLAFEN.UV.Engine
 				// Deeper levels are read by raising the field's marks one level so the next call
 				// can split on am again; with {2,3} the third value of field 2 is returned.
 				String temp = currentValue[pos[0] - 1];
-				int[] pBKup = subArray(pos, 1);
+				int[] remaining = subArray(pos, 1);
 
 				if (temp != "")
 				{
 					temp = raise(temp);
 				}
-				return getValueFromArray(temp, pBKup);
+				return getValueFromArray(temp, remaining);
 			}
 			else
 			{
@@ -199,10 +195,9 @@ namespace ZALLAFEN.UV.Engine
 		/// <returns>The data set in the array.</returns>
 		public static String setValueInArray(String record, String nodeValue, int[] pos)
 		{
-			String myString = record;
 			String[] currentValue, tempArray;
 
-			currentValue = myString.Split(am);
+			currentValue = record.Split(am);
 		
 			if (pos[0] < 1)
 			{
@@ -222,14 +217,14 @@ namespace ZALLAFEN.UV.Engine
 			if (pos.Length > 1)
 			{
 				String temp = currentValue[pos[0] - 1];
-				int[] pBKup = subArray(pos, 1);
+				int[] remaining = subArray(pos, 1);
 				string newValue;
 		
 				if (temp != "")
 				{
 					temp = raise(temp);
 				}
-				newValue = setValueInArray(temp, nodeValue, pBKup);
+				newValue = setValueInArray(temp, nodeValue, remaining);
 				// The nested result is lowered back to its own level before being stored in the
 				// field.
 				currentValue[pos[0] - 1] = lower(newValue);

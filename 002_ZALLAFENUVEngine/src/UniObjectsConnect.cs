@@ -188,9 +188,8 @@ namespace ZALLAFEN.UV.Engine
 						{
 							uvFile.Close();
 						}
-						catch (Exception e)
+						catch
 						{
-							string eMsg = e.Message;
 						}
 					}
 					uvFile.Dispose();
