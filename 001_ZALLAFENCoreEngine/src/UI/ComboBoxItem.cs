@@ -41,9 +41,9 @@ namespace ZALLAFEN.Core.Engine.UI
         public static List<ComboBoxItem> BuildList<T>()
         {
             var l = new List<ComboBoxItem>();
-            var ay = Enum.GetValues(typeof(T));
+            var values = Enum.GetValues(typeof(T));
 
-            foreach (var i in ay)
+            foreach (var i in values)
             {
                 l.Add(new ComboBoxItem(Convert.ToInt32(i), Enum.GetName(typeof(T), i).Replace("_", " ")));
             }

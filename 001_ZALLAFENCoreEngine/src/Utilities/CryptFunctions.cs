@@ -151,8 +151,7 @@ namespace ZALLAFEN.Core.Engine.Utilities
             string hex = string.Empty;
             foreach (char c in asciiString)
             {
-                int tmp = c;
-                hex += String.Format("{0:x2}", (uint)System.Convert.ToUInt32(tmp.ToString()));
+                hex += String.Format("{0:x2}", (uint)c);
             }
             return hex;
         }

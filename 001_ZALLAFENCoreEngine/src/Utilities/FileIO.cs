@@ -64,12 +64,12 @@ namespace ZALLAFEN.Core.Engine.Utilities
                 if (System.IO.Directory.Exists(dirName))
                 {
                     //delete the sub directories
-                    foreach (string z in System.IO.Directory.GetDirectories(dirName))
-                        DeleteDirectory(z);
+                    foreach (string subDirectory in System.IO.Directory.GetDirectories(dirName))
+                        DeleteDirectory(subDirectory);
 
                     //delete all the files
-                    foreach (string z in System.IO.Directory.GetFiles(dirName))
-                        System.IO.File.Delete(z);
+                    foreach (string file in System.IO.Directory.GetFiles(dirName))
+                        System.IO.File.Delete(file);
 
                     //finally delete the directory itself
                     System.IO.Directory.Delete(dirName);

@@ -34,19 +34,19 @@ namespace ZALLAFEN.Core.Engine.Utilities
         /// <returns></returns>
         public static string SQLParse(string data)
         {
-            string[] x = new string[] { "~", "(", ")", "#", "\\", "/", "=", ">", "<", "+", "-", "*", "%", "&", "|", "^" };
-            string y = data.Replace("'", "''");
+            string[] specialChars = new string[] { "~", "(", ")", "#", "\\", "/", "=", ">", "<", "+", "-", "*", "%", "&", "|", "^" };
+            string parsed = data.Replace("'", "''");
 
-            y = y.Replace("\"", "\"\"");
+            parsed = parsed.Replace("\"", "\"\"");
 
-            foreach (string z in x)
+            foreach (string specialChar in specialChars)
             {
 
-                y = y.Replace(z, "[" + z + "]");
+                parsed = parsed.Replace(specialChar, "[" + specialChar + "]");
 
             }
 
-            return y;
+            return parsed;
 
         }
 
@@ -85,18 +85,18 @@ namespace ZALLAFEN.Core.Engine.Utilities
             else if (format == "int")
             {
                 var value = Convert.ToString(arg).Replace(",", "");
-                value = Convert.ToString(value).Replace(" ", "");
-                long longValue = Convert.ToInt64(value.ToString().Trim());
+                value = value.Replace(" ", "");
+                long longValue = Convert.ToInt64(value.Trim());
 
-                return longValue.ToString("#,###,##0"); ;
+                return longValue.ToString("#,###,##0");
             }
             else if (format == "intd")
             {
                 var value = Convert.ToString(arg).Replace(",", "");
-                value = Convert.ToString(value).Replace(" ", "");
-                double doubleValue = Convert.ToDouble(value.ToString());
+                value = value.Replace(" ", "");
+                double doubleValue = Convert.ToDouble(value);
 
-                return doubleValue.ToString("#,###,##0"); ;
+                return doubleValue.ToString("#,###,##0");
             }
             else if (format == "empty")
                 return String.Empty;
