@@ -165,10 +165,8 @@ namespace Ellano.Core.Engine
                     this.SendDataOccured(new SocketDataEvent(iRequestLength, requestString.Length));
                 }
                 this.Write(requestString);
-                string readString;
-                readString = ReadLength();
 
-                return readString;
+                return ReadLength();
             }
             catch (Exception ex)
             {
@@ -208,17 +206,17 @@ namespace Ellano.Core.Engine
 
                 long nbytes = Convert.ToInt64(nbytesString);
 
-                long ttoread = 0;
-                while (ttoread < nbytes)
+                long totalRead = 0;
+                while (totalRead < nbytes)
                 {
                     this.BytesRead = 0;
-                    long remaining = nbytes - ttoread;
+                    long remaining = nbytes - totalRead;
                     string reply = Read(remaining);
-                    ttoread += this.BytesRead;
+                    totalRead += this.BytesRead;
 
                     if (this.ReceiveDataOccured != null)
                     {
-                        this.ReceiveDataOccured(new SocketDataEvent(ttoread, nbytes));
+                        this.ReceiveDataOccured(new SocketDataEvent(totalRead, nbytes));
                     }
 
                     if (reply == null)
@@ -271,7 +269,7 @@ namespace Ellano.Core.Engine
         {
             try
             {
-                byte[] b = new byte[Math.Min(bytelen, (long)READ_BLOCK_SIZE)];
+                byte[] b = new byte[Math.Min(bytelen, READ_BLOCK_SIZE)];
                 int readLen = ReadBytes(b);
 
                 if (readLen <= 0)
@@ -290,9 +288,7 @@ namespace Ellano.Core.Engine
                 }
 
 
-                string s = Encoding.GetEncoding(SERVER_ENCODING).GetString(b, 0, readLen);
-
-                return s;
+                return Encoding.GetEncoding(SERVER_ENCODING).GetString(b, 0, readLen);
             }
             catch (Exception ex)
             {
@@ -328,13 +324,13 @@ namespace Ellano.Core.Engine
             try
             {
                 byte[] buffer = new byte[returnBuffer.Length];
-                int abc = socket.TcpNetWorkStream.Read(buffer, 0, buffer.Length);
+                int readLen = socket.TcpNetWorkStream.Read(buffer, 0, buffer.Length);
                 if (buffer != null)
                 {
-                    Array.Copy(buffer, returnBuffer, abc);
+                    Array.Copy(buffer, returnBuffer, readLen);
                 }
-                BytesRead += abc; //keep track of bytes read
-                return abc;
+                BytesRead += readLen; //keep track of bytes read
+                return readLen;
             }
             catch (Exception ex)
             {
@@ -384,7 +380,7 @@ namespace Ellano.Core.Engine
                 int itemP;
                 while (true)
                 {
-                    readPortString += socket.Read(16384); //16k blocksize
+                    readPortString += socket.Read(READ_BLOCK_SIZE);
 
                     itemP = readPortString.IndexOf('\n');
                     if (itemP > 0)
@@ -464,9 +460,8 @@ namespace Ellano.Core.Engine
                         
                         break;
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
-                        string dummy = ex.Message;
                         continue;
                     }
                 }

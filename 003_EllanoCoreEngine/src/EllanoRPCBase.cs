@@ -406,7 +406,7 @@ namespace Ellano.Core.Engine
                     break;
             }
 
-            if (subName.Equals(SubName) && subName.Equals(SubName))
+            if (subName.Equals(SubName))
             {
                 sendParameters.Add("OUTID", SubName);
                 sendParameters["OUTFLAG"] = "CALL FUNCTION";

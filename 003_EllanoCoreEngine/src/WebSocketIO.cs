@@ -149,9 +149,7 @@ namespace Ellano.Core.Engine
                 this.Write(data);
 
                 //read the data returned from the server
-                string responseData = ReadLength();
-
-                return responseData;
+                return ReadLength();
             }
             catch (Exception)
             {
@@ -289,8 +287,7 @@ namespace Ellano.Core.Engine
                     throw new Exception("Connect Failure");
                 }
 
-                string data = Encoding.GetEncoding(SERVER_ENCODING).GetString(dataBuffer, 0, bytesRead);
-                return data;
+                return Encoding.GetEncoding(SERVER_ENCODING).GetString(dataBuffer, 0, bytesRead);
             }
             catch (Exception)
             {
