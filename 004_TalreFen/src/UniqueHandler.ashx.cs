@@ -92,7 +92,7 @@ namespace TalreFen
             if (string.IsNullOrEmpty(result))
             	return "reconnect";
 
-            if (result.StartsWith(Convert.ToString('\x1B')))
+            if (result.StartsWith(Convert.ToString(Functions.ESC)))
             {
                 string newPort = result.Substring(3, result.Length - 4);
                 int port = Convert.ToInt32(newPort);
@@ -100,7 +100,7 @@ namespace TalreFen
                 Thread.Sleep(500);
                 try
                 {
-                    socket.ConnectSubPort(Convert.ToInt32(port));
+                    socket.ConnectSubPort(port);
                     socket.SetTimeOut(0);
                 }
                 catch (Exception ex)
@@ -115,7 +115,7 @@ namespace TalreFen
             }
             else
             {
-            	string resp = result.Replace('\xFE', '\n');
+            	string resp = result.Replace(Functions.AM, '\n');
 				if(result.Contains("Expired") || result.Contains("available"))
 					return "reconnect";
 				else if(result.Contains("Invalid Login"))
@@ -175,13 +175,13 @@ namespace TalreFen
 				Stream stream = context.Response.OutputStream;
 				string length = result.Length.ToString("0000000000");
 
-				byte[] resp1 = Encoding.GetEncoding("ISO-8859-1").GetBytes(length);
-                byte[] resp = Encoding.GetEncoding("ISO-8859-1").GetBytes(result);
+				byte[] lengthBytes = Encoding.GetEncoding("ISO-8859-1").GetBytes(length);
+                byte[] resultBytes = Encoding.GetEncoding("ISO-8859-1").GetBytes(result);
                 
-                stream.Write(resp1, 0, resp1.Length);
+                stream.Write(lengthBytes, 0, lengthBytes.Length);
                 // An empty reply has no body to write: Mono's response stream refuses a write of nothing
-                if (resp.Length > 0)
-                    stream.Write(resp, 0, resp.Length);
+                if (resultBytes.Length > 0)
+                    stream.Write(resultBytes, 0, resultBytes.Length);
                 stream.Close();
                 context.Response.AddHeader("Session", session);
             }

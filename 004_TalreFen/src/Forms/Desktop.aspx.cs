@@ -336,12 +336,10 @@ namespace TalreFen.Forms
 
         private void BuildMenu()
         {
-            string menu = null;
-            menu = hdnMenu.Value;
+            string menu = hdnMenu.Value;
             if (string.IsNullOrEmpty(menu))
             {
-                string requestValue = this.Request["hdnMenu"];
-                menu = requestValue;
+                menu = this.Request["hdnMenu"];
             }
 
             if (string.IsNullOrEmpty(menu))
@@ -365,7 +363,7 @@ namespace TalreFen.Forms
             Button sub;
             foreach (MenuItem item in rootItem.SubItems)
             {
-                if (item.Type == 0)
+                if (item.Type == MenuType.Folder)
                 {
                     sub = new Button(item.Title);
                     foreach (MenuItem subItem in item.SubItems)

@@ -37,7 +37,7 @@ namespace TalreFen.Core.Classes
             IComponent baseParts = (IComponent)baseComponent;
 
             component.ID = properties[(int)ScreenLoadBar.Id];
-            baseParts.ToggleEnablement(addProps[(int)ScreenLoadAdd.Disabled].Equals("1") ? false : true);
+            baseParts.ToggleEnablement(!addProps[(int)ScreenLoadAdd.Disabled].Equals("1"));
             baseParts.FocusType = CalcFocusType<FocusNotify>(FocusNotify.Notify_OnChange, addProps[(int)ScreenLoadAdd.OnFocus]);
             baseParts.BlurType = CalcFocusType<BlurNotify>(BlurNotify.Notify_Always, addProps[(int)ScreenLoadAdd.OnBlur]);
             if (!properties[(int)ScreenLoadBar.Tooltip].Equals(string.Empty))
@@ -173,9 +173,7 @@ namespace TalreFen.Core.Classes
 
         public static string CalcAlignmentCss(string data)
         {
-            string result = null;
-
-            return result;
+            return null;
         }
 
         public static string Communicate(string data, Page page)

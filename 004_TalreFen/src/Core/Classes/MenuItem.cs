@@ -108,7 +108,7 @@ namespace TalreFen.Core.Classes
                 for (int j = 2; j < data.Length; j++) 
                 {
                     //Turn the data string into an Array
-                    string[] part = Language.FormulateArray(data[j], (char)252, 3);
+                    string[] part = Language.FormulateArray(data[j], Functions.SVM, 3);
                     //Calculate Depth
                     int Depth = part.Length - 4;
                     //Is there a menu item at the depth currently being processed
@@ -139,7 +139,7 @@ namespace TalreFen.Core.Classes
                         // rather than a step towards its parent.
                         for (int pickerIndex = 4; pickerIndex < part.Length - 1; pickerIndex++)
                         {
-                            action += (char)252 + part[pickerIndex];
+                            action += Functions.SVM + part[pickerIndex];
                             parent = parent.SubItems[Convert.ToInt32(part[pickerIndex])];
                         }
                         MenuItem newOption = null;
@@ -152,7 +152,7 @@ namespace TalreFen.Core.Classes
                            // Example: fields "Orders", "s", "ORD", "2", "1" produce "2", char 252,
                            // "1", char 253, "s", char 253, "ORD", and then the parent commands are
                            // appended.
-                           action += (char)252 + part[part.Length - 1] + (char)253 + part[1] + (char)253 + part[2];
+                           action += Functions.SVM + part[part.Length - 1] + Functions.VM + part[1] + Functions.VM + part[2];
                            newOption = new MenuItem(part[0], part[1], action);
                            newOption.Parent = parent;
                            newOption.Action += CalcParentAction(parent);
@@ -177,9 +177,9 @@ namespace TalreFen.Core.Classes
             // with "Start" for the root; a folder with an empty Action adds nothing.
             if(parentItem.Type == MenuType.Root)
             {
-                retVal += (char)252 + "Start";
+                retVal += Functions.SVM + "Start";
             }else if (!string.IsNullOrEmpty(parentItem.Action)){
-                retVal += (char)252 + parentItem.Action;
+                retVal += Functions.SVM + parentItem.Action;
             }
             if(parentItem.Parent != null) 
             {

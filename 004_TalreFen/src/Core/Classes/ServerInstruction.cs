@@ -78,9 +78,8 @@ namespace TalreFen.Core.Classes {
 		}
 
 		public void InterpretCommand(string[] data) {
-			var main = Container;
 			if (!commonCommands.Contains(data[0])) {
-				main.InterpretCommand(data);
+				Container.InterpretCommand(data);
 				return;
 			}
 
@@ -125,37 +124,37 @@ namespace TalreFen.Core.Classes {
 			}
 			
 			if (data[0].Equals("Display")) {
-				main.ShowMessage(data, MessageType.Progress);
+				Container.ShowMessage(data, MessageType.Progress);
 				return;
 			}
 
 			if (data[0].Equals("Err")) {
-				main.ShowMessage(data, MessageType.ErrorRevert);
+				Container.ShowMessage(data, MessageType.ErrorRevert);
 				return;
 			}
 
 			if (data[0].Equals("Message")) {
-				main.ShowMessage(data, MessageType.Info);
+				Container.ShowMessage(data, MessageType.Info);
 				return;
 			}
 
 			if (data[0].Equals("ErrStatus")) {
-				main.ShowMessage(data, MessageType.ErrorRevertStatus);
+				Container.ShowMessage(data, MessageType.ErrorRevertStatus);
 				return;
 			}
 
 			if (data[0].Equals("Status")) {
-				main.ShowMessage(data, MessageType.InfoStatus);
+				Container.ShowMessage(data, MessageType.InfoStatus);
 				return;
 			}
 
 			if (data[0].Equals("Question")) {
-				main.ShowMessage(data, MessageType.Question);
+				Container.ShowMessage(data, MessageType.Question);
 				return;
 			}
 
 			if (data[0].Equals("Transfer")) {
-				main.ShowMessage(data, MessageType.TransferProgress);
+				Container.ShowMessage(data, MessageType.TransferProgress);
 				return;
 			}
 		}
@@ -301,19 +300,19 @@ namespace TalreFen.Core.Classes {
 				reader = new StreamReader(UploadFileName);
 				// A block size of zero reads nothing, which is treated as completion on the first
 				// call.
-				var bytes = new char[ServerBlockSize];
+				var chars = new char[ServerBlockSize];
 				if (UploadBytes > 0) {
 					// Seeks by UploadBytes, the count of bytes that the characters read so far take.
 					reader.BaseStream.Seek(UploadBytes, SeekOrigin.Begin);
 					reader.DiscardBufferedData();
 				}
-				var readBytes = reader.Read(bytes, 0, ServerBlockSize);
+				var readChars = reader.Read(chars, 0, ServerBlockSize);
 				var bytesLen = (new FileInfo(UploadFileName)).Length;
-				var readLen = reader.CurrentEncoding.GetByteCount(bytes, 0, readBytes);
+				var readLen = reader.CurrentEncoding.GetByteCount(chars, 0, readChars);
 
 				// The last block, or a failed read, finishes the upload and is sent along with the
 				// close command.
-				if (readLen + UploadBytes >= bytesLen || readBytes <= 0) {
+				if (readLen + UploadBytes >= bytesLen || readChars <= 0) {
 					Ext.Net.X.Msg.UpdateProgress(1, "Upload Complete.");
 					string type = null;
 					// The upload's file name decides whether the close command goes to ClientPaste
@@ -323,16 +322,16 @@ namespace TalreFen.Core.Classes {
 					else
 						type = "ExcelCSV";
 
-					Container.Communicate(type + ".Closed", new string(bytes, 0, readBytes));
+					Container.Communicate(type + ".Closed", new string(chars, 0, readChars));
 					InProgress = false;
 					Ext.Net.X.Msg.Hide();
 				} else {
 					UploadBytes += readLen;
-					var useBytes = (float)((float)UploadBytes / (float)bytesLen) * 100;
-					Ext.Net.X.Msg.UpdateProgress(useBytes / 100, "Uploading File: " + Math.Round(useBytes) + "% complete.");
+					var percent = (float)UploadBytes / bytesLen * 100;
+					Ext.Net.X.Msg.UpdateProgress(percent / 100, "Uploading File: " + Math.Round(percent) + "% complete.");
 
 					// Only the characters read are sent, even when the read was short.
-					Container.Communicate("TransferNext", new String(bytes, 0, readBytes));
+					Container.Communicate("TransferNext", new String(chars, 0, readChars));
 				}
 			} finally {
 				if (reader != null) {

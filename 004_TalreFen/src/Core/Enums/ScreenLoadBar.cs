@@ -1,7 +1,7 @@
 namespace TalreFen.Core.Enums
 {
     /// <summary>
-    /// Slots of a component's property array; Button.cs and Label.cs read the same slots by number.
+    /// Slots of a component's property array.
     /// </summary>
     public enum ScreenLoadBar
     {

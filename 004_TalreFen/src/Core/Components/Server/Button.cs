@@ -27,12 +27,12 @@ namespace TalreFen.Core.Components.Server
 				ID = subs[0];
 			
 			Text = subs[0];
-			ToggleEnablement(!addProps[9].Equals("1"));
+			ToggleEnablement(!addProps[(int)ScreenLoadAdd.Disabled].Equals("1"));
 			
-			if(!properties[6].Equals(string.Empty))
-				ToolTips.Add(Functions.BuildToolTip(properties[6]));
+			if(!properties[(int)ScreenLoadBar.Tooltip].Equals(string.Empty))
+				ToolTips.Add(Functions.BuildToolTip(properties[(int)ScreenLoadBar.Tooltip]));
 				
-			string fontCss = Functions.CalcFontCss(properties[8], addProps[7].Equals("1"));
+			string fontCss = Functions.CalcFontCss(properties[(int)ScreenLoadBar.ComponentFont], addProps[(int)ScreenLoadAdd.AsLabel].Equals("1"));
 			
 			if(!string.IsNullOrEmpty(fontCss))
 				StyleSpec += fontCss;

@@ -223,9 +223,9 @@ namespace TalreFen.Core.Components.Server {
 
 		public override Ext.Net.ConfigOptionsCollection ConfigOptions {
 			get {
-				var список = base.ConfigOptions;
-				Functions.BuildConfigOptions(список, this);
-				return список;
+				var config = base.ConfigOptions;
+				Functions.BuildConfigOptions(config, this);
+				return config;
 			}
 		}
 	}

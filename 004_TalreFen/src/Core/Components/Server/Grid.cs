@@ -260,11 +260,11 @@ namespace TalreFen.Core.Components.Server {
 		/// </summary>
 		public override Ext.Net.ConfigOptionsCollection ConfigOptions {
 			get {
-				var список = base.ConfigOptions;
-				Functions.BuildConfigOptions(список, this);
-				список.Add("gridRowLock", new Ext.Net.ConfigOption("gridRowLock", null, false, GridRowLock));
-				список.Add("refreshRow", new Ext.Net.ConfigOption("refreshRow", null, true, RefreshRow));
-				return список;
+				var config = base.ConfigOptions;
+				Functions.BuildConfigOptions(config, this);
+				config.Add("gridRowLock", new Ext.Net.ConfigOption("gridRowLock", null, false, GridRowLock));
+				config.Add("refreshRow", new Ext.Net.ConfigOption("refreshRow", null, true, RefreshRow));
+				return config;
 			}
 		}
 	}

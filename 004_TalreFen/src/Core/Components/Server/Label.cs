@@ -64,7 +64,7 @@ namespace TalreFen.Core.Components.Server
             }
 
             // Get the Font Css
-            String fCss = Functions.CalcFontCss(properties[8], addProps[7].Equals("1"));
+            String fCss = Functions.CalcFontCss(properties[(int)ScreenLoadBar.ComponentFont], addProps[(int)ScreenLoadAdd.AsLabel].Equals("1"));
 
             // The font CSS is appended to StyleSpec, not assigned, so any style already present is
             // kept.
@@ -76,7 +76,7 @@ namespace TalreFen.Core.Components.Server
             }
 
             // Get the Alignment
-            String alCss = Functions.CalcAlignmentCss(addProps[10]);
+            String alCss = Functions.CalcAlignmentCss(addProps[(int)ScreenLoadAdd.Alignment]);
 
             // Empty alignment results are skipped, so a missing setting adds nothing to the style.
             if (!String.IsNullOrEmpty(alCss))
