@@ -31,7 +31,7 @@ namespace TalreFen
 
         public string GetSession(HttpContext context)
         {
-            String server = Convert.ToString(context.Request.QueryString["server"]);
+            String server = context.Request.QueryString["server"];
             Functions.CheckServer(server);
             CombinedSocketIO socket = null;
             String connectionVal = null;

@@ -183,7 +183,7 @@ namespace TalreFen.Core.Classes
             // A session id from the query is taken only when it is the one this user's session holds
             if (page.Request.QueryString["sessionId"] != null && page.Request.QueryString["sessionId"].Equals(Convert.ToString(page.Session["baseSessionId"])))
             {
-                sessionId = Convert.ToString(page.Request.QueryString["sessionId"]);
+                sessionId = page.Request.QueryString["sessionId"];
             }
             else
             {

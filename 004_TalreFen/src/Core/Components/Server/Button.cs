@@ -116,7 +116,7 @@ namespace TalreFen.Core.Components.Server
 		
 		public string Populate(string [] data, bool updateServer)
 		{
-			Text = Convert.ToString(data[1]);
+			Text = data[1];
 			return null;
 		}
 		
@@ -155,8 +155,7 @@ namespace TalreFen.Core.Components.Server
 		{
 			get
 			{
-				ConfigOptionsCollection config = base.ConfigOptions;
-				return config;
+				return base.ConfigOptions;
 			}
 		}
 	}

@@ -36,7 +36,7 @@ namespace TalreFen.Core.Components.Server {
 			try {
 				// An item-list that fails to parse is swallowed, leaving the combo empty rather
 				// than failing the screen build.
-				UpdateItems(selectEntry, Language.FormulateArray(properties[11], '\u00f8'), maxItems);
+				UpdateItems(selectEntry, Language.FormulateArray(properties[11], Functions.SB), maxItems);
 			}catch {
 			}
 		}
@@ -204,7 +204,7 @@ namespace TalreFen.Core.Components.Server {
 					break;
 				// An item "text" followed by the 'ö' marker and then a value gives separate
 				// display text and value; without the marker both are the whole item.
-				var attrib = item.IndexOf('\u00f6');
+				var attrib = item.IndexOf(Functions.NC);
 				if (attrib == -1) {
 					Items.Add(new Ext.Net.ListItem(item, item));
 					continue;
